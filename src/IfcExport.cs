@@ -8,17 +8,12 @@ namespace Cad.PlugIns.IfcExport
     using System.Windows.Forms;
     using PlugIns.IfcExport.Resources;
     using CyCore;
-    using CyCore.Graphics2D;
     using CyCore.Licensing;
     using CyCore.PlugIn;
     using CyCore.V2D;
     using CyGUI;
-    using CyPlugIn;
     using CyUtil.IO;
-    using CyUtil.Licensing;
-    using CyCore.BCustom;
     using CyCore.Collections;
-    using CyCore.Transactions;
     using Application = CyCore.Application;
 
     /// <summary>

@@ -10,7 +10,7 @@ namespace Cad.PlugIns.IfcExport
     using CyCore.Collections;
     using CyCore.Graphics3D;
     using CyAEC.Elements;
-    using BatiMatik.BatiAEC.Elements.Roof;
+    using FenviVan.BatiAEC.Elements.Roof;
     using Cad.PlugIns.SurfaceEditor;
     using CyUtil;
     using System.Collections.Generic;
@@ -532,9 +532,8 @@ namespace Cad.PlugIns.IfcExport
             {
                 return filePath;
             }
-            // Replace changes every occurrence of the old extension text in the path, not just the
-            // ending, so a folder name containing the same text is altered too.
-            return filePath.Replace(oldExtension, newExtension);
+            // Only the ending is replaced, so a folder name containing the same text stays.
+            return Path.ChangeExtension(filePath, newExtension);
         }
 
         /// <summary>

@@ -3,21 +3,19 @@ using System.Collections.Generic;
 using System.Linq;
 using Xbim.Ifc2x3.MeasureResource;
 using Xbim.Ifc2x3.ProductExtension;
+using Xbim.Ifc2x3.Kernel;
 using Cad.CyAEC;
 using Xbim.IO;
 using Xbim.XbimExtensions;
-using Xbim.XbimExtensions.Interfaces;
 using Xbim.Ifc2x3.GeometryResource;
 using Xbim.Ifc2x3.GeometricModelResource;
 using Xbim.Ifc2x3.TopologyResource;
 using Xbim.Ifc2x3.PresentationOrganizationResource;
-using Cad.CyCore.Application;
+using Application = Cad.CyCore.Application;
 using Cad.CyCore;
-using Cad.CyCore.Graphics2D;
 using Cad.CyCore.Graphics3D;
 using Cad.CyCore.V2D;
 using Cad.CyUtil.IO;
-using Cad.CyGUI.Dialog;
 using Cad.CyGUI.Base;
 using Cad.CyCore.Collections;
 using FenviVan.BatiAEC.Elements.Roof;
@@ -103,6 +101,7 @@ namespace Cad.PlugIns.IfcExport
         var ifcSite = Site.CreateSite(m_Model, Application.ActiveDocument.DocumentName);
         CreateBuildings(foilSelections, ifcSite);
 
+        var storiesWithCeilings = new HashSet<BStory>();
         for (var i = 0; i < foilSelections.Count; i++)
         {
           var foilAec = foilSelections.GetFoil(i) as BFoilAEC;
@@ -121,13 +120,12 @@ namespace Cad.PlugIns.IfcExport
           roofShapes.AddRange(BaseObjectCollList.CreateFromList(Application.ActiveDocument.FindBaseObjectsByType<BaseRoofShape>(false).ToList()));
 
           IfcBuildingStorey ifcStory = null;
-          // Only the first containment relation of the building is searched; a storey already
-          // created for an earlier layer of the same story is reused, so several layers share one
-          // storey.
-          IfcRelContainedInSpatialStructure ifcRel = m_Model.Instances.OfType<IfcRelContainedInSpatialStructure>().FirstOrDefault(r => r.RelatingStructure == ifcBuilding);
+          // Storeys are put in the building's decomposition; a storey already created for an
+          // earlier layer of the same story is reused, so several layers share one storey.
+          IfcRelAggregates ifcRel = m_Model.Instances.OfType<IfcRelAggregates>().FirstOrDefault(r => r.RelatingObject == ifcBuilding);
           if (ifcRel != null)
           {
-            ifcStory = ifcRel.RelatedElements.OfType<IfcBuildingStorey>().FirstOrDefault(g => g.Name == story.Props.ObjectName);
+            ifcStory = ifcRel.RelatedObjects.OfType<IfcBuildingStorey>().FirstOrDefault(g => g.Name == story.Props.ObjectName);
           }
           if (ifcStory == null)
           {
@@ -187,10 +185,10 @@ namespace Cad.PlugIns.IfcExport
             Floor.BuildFloors(m_Model, roomsList, ifcStory, story.Level, roofShapes, layer);
           }
 
-          if (m_ExportData.TypeSelection.Contains(typeof(BaseCeiling)))
+          if (m_ExportData.TypeSelection.Contains(typeof(BaseCeiling)) && storiesWithCeilings.Add(story))
           {
-            // Ceilings are taken from the whole story, not filtered by layer, so a story spread
-            // over several layers passes through here once per layer.
+            // Ceilings are taken from the whole story, not filtered by layer, so they are built
+            // on the story's first layer only.
             Ceiling.BuildCeilings(m_Model, story, ifcStory, story.Level, roofShapes, layer);
           }
 

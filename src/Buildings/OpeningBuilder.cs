@@ -1,15 +1,12 @@
 using System;
-using Cad.CyApp;
 using Cad.CyAEC;
 using Cad.CyAEC.Elements;
 using Cad.PlugIns.IfcExport.Helper;
-using Cad.CyVisu;
 using Cad.CyVisu.Public;
 using Cad.CyCore;
 using Cad.CyMath;
 using Xbim.Ifc2x3.Extensions;
 using Xbim.Ifc2x3.Kernel;
-using Xbim.Ifc.Extensions;
 using Xbim.Ifc2x3.MeasureResource;
 using Xbim.IO;
 using Xbim.XbimExtensions;

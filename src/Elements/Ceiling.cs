@@ -21,7 +21,6 @@ using Cad.CyMath.Util;
 using Cad.CyMath;
 using Cad.PlugIns.IfcExport.Helper;
 
-using Xbim;
 using Xbim.IO;
 
 using Xbim.Ifc2x3.Extensions;
@@ -34,14 +33,12 @@ using Xbim.Ifc2x3.SharedBldgElements;
 
 using Xbim.Ifc2x3.Kernel;
 using Xbim.Ifc2x3.PresentationOrganizationResource;
-using Xbim.Ifc2x3.ProductExtension.DistributionSystemElement;
 using Xbim.Ifc2x3.PropertyResource;
 using Xbim.Ifc2x3.UtilityResource;
 using Xbim.Ifc2x3.MeasureResource;
 using Xbim.Ifc2x3.GeometricModelResource;
 
 using Xbim.XbimExtensions;
-using Xbim.XbimExtensions.SelectTypes;
 
 namespace Cad.PlugIns.IfcExport.Elements
 {

@@ -11,7 +11,6 @@ using Xbim.Ifc2x3.TopologyResource;
 using Cad.CyCore.Graphics3D;
 using Cad.CyMath.Collections;
 using Cad.CyVisu.Public;
-using Cad.CyVisu.Public.ISO;
 using Cad.CyMath;
 using Xbim.Ifc2x3.GeometryResource;
 using Cad.CyMath.Geo3D;
@@ -23,7 +22,6 @@ using Cad.CyGUI;
 using Xbim.Ifc2x3.GeometricConstraintResource;
 using Xbim.Ifc2x3.PropertyResource;
 using Xbim.Ifc2x3.UtilityResource;
-using Xbim.Ifc2x3.PresentationAppearanceResource;
 using Cad.CyAEC.Elements;
 using Cad.CyCore;
 using Xbim.Ifc2x3.PresentationOrganizationResource;
@@ -44,7 +42,7 @@ namespace Cad.PlugIns.IfcExport.Elements
                 progressBar.ShowBothBars = true;
                 System.Windows.Forms.Application.DoEvents();
                 //Construct Opening
-                IfcOpeningElement openingElement = Wall.BuildWallOpening(model, child, baseWall, ifcBuildingStorey, ifcWallStandardCase);
+                IfcOpeningElement openingElement = Buildings.OpeningBuilder.BuildWallOpening(model, child, baseWall, ifcBuildingStorey, ifcWallStandardCase);
 
                 //Build Door
                 IfcDoor door = Build(model, child, openingElement, points, progressBar,presentationLayerAssignment,ifcBuildingStorey);

@@ -1,5 +1,4 @@
 using Cad.CyAEC.Collections;
-using Cad.CyAEC.Constants;
 using Cad.CyAEC.Elements;
 using Cad.CyAEC.Elements.Roof;
 using Cad.CyAEC.Model;
@@ -7,7 +6,6 @@ using Cad.CyCore.Collections;
 using Cad.CyGUI;
 using Cad.CyMath;
 using Cad.CyMath.Collections;
-using Cad.CyMath.Constants;
 using Cad.CyMath.Geo2D;
 using Cad.CyMath.Geo3D;
 using System;
@@ -25,16 +23,12 @@ using Xbim.Ifc2x3.ProductExtension;
 using Xbim.Ifc2x3.ProfileResource;
 using Xbim.Ifc2x3.RepresentationResource;
 using Xbim.Ifc2x3.SharedBldgElements;
-using Xbim.Ifc2x3.StructuralLoadResource;
 using Xbim.IO;
 using Xbim.XbimExtensions;
 using Cad.CyCore;
 using ClipperLib;
 using Xbim.Ifc2x3.Extensions;
 using Xbim.Ifc2x3.PresentationOrganizationResource;
-using Cad.CyAEC.Elements.Opening;
-using Xbim.Ifc2x3.PresentationAppearanceResource;
-using Cad.CyAEC.Elements.CommonProperties;
 
 namespace Cad.PlugIns.IfcExport.Elements
 {

@@ -16,7 +16,6 @@ using Cad.CyMath.Util;
 using Cad.CyAEC.Model;
 using Cad.CyAEC.Elements;
 using Cad.CyAEC.Elements.Roof;
-using Cad.CyAEC.Util;
 using Xbim.Ifc2x3.RepresentationResource;
 using Xbim.Ifc2x3.GeometricConstraintResource;
 using Xbim.Ifc2x3.GeometryResource;
@@ -24,7 +23,6 @@ using Xbim.Ifc2x3.ProfileResource;
 using Xbim.Ifc2x3.GeometricModelResource;
 using Xbim.Ifc2x3.Kernel;
 using Xbim.XbimExtensions;
-using Xbim.XbimExtensions.SelectTypes;
 using Xbim.Ifc2x3.PresentationOrganizationResource;
 using Cad.PlugIns.IfcExport.Resources;
 using Cad.PlugIns.IfcExport.Helper;
@@ -398,7 +396,7 @@ namespace Cad.PlugIns.IfcExport.Elements
         /// <param name="bottomPlane">points baseplane</param>
         /// <param name="topPlane">top object (ie roof surface)</param>
         /// <returns></returns>
-        private static Poly2 IntersectLists(Vector2List bottomPlane, Vector3List topPlane)
+        internal static Poly2 IntersectLists(Vector2List bottomPlane, Vector3List topPlane)
         {
             //create instance of clipper
             ClipperLib.Clipper clip = new ClipperLib.Clipper();

@@ -16,7 +16,6 @@ using Xbim.Ifc2x3.RepresentationResource;
 using Xbim.Ifc2x3.GeometricModelResource;
 using Xbim.Ifc2x3.TopologyResource;
 using Xbim.Ifc2x3.GeometryResource;
-using Xbim.Common;
 using Xbim.XbimExtensions;
 using Xbim.Ifc2x3.GeometricConstraintResource;
 using Cad.CyGUI;
@@ -45,7 +44,7 @@ namespace Cad.PlugIns.IfcExport.Elements
                 System.Windows.Forms.Application.DoEvents();
                 // The opening is cut in the wall before the window exists, because the window is
                 // later linked to this opening as its filling.
-                IfcOpeningElement opening = Wall.BuildWallOpening(model, window, baseWall, ifcBuildingStorey, ifcWallStandardCase);
+                IfcOpeningElement opening = Buildings.OpeningBuilder.BuildWallOpening(model, window, baseWall, ifcBuildingStorey, ifcWallStandardCase);
                 CreateWindow(model, window, opening, points, progressBar, presentationLayerAssignment, ifcBuildingStorey);
             }
             // Window constructions are handled in a second pass with the same steps, so on each
@@ -59,7 +58,7 @@ namespace Cad.PlugIns.IfcExport.Elements
                     progressBar.ShowBothBars = true;
                 }
                 System.Windows.Forms.Application.DoEvents();
-                IfcOpeningElement opening = Wall.BuildWallOpening(model, windowConstruction, baseWall, ifcBuildingStorey, ifcWallStandardCase);
+                IfcOpeningElement opening = Buildings.OpeningBuilder.BuildWallOpening(model, windowConstruction, baseWall, ifcBuildingStorey, ifcWallStandardCase);
                 CreateWindow(model, windowConstruction, opening, points, progressBar, presentationLayerAssignment, ifcBuildingStorey);
             }
         }

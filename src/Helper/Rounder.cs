@@ -8,7 +8,7 @@ namespace Cad.PlugIns.IfcExport.Helper
     /// C#-file that provides some helper methods to round coordinate Vectors for
     /// internal, unique dictionary key implementation and also for BBX- and IFC World Coordinate System.
     /// </summary>
-    public class Rounder
+    public static class Rounder
     {
         /// <summary>
         /// Rounds the given double coordinates to six decimals. For better external software standard compatibility.
@@ -33,7 +33,7 @@ namespace Cad.PlugIns.IfcExport.Helper
         /// </summary>
         /// <param name="vectorList">Copied Vector3List.</param>
         /// <returns>New Vector3.List with rounded coordinates.</returns>
-        public static Vector3List GetRoundedVector3List(Vector3List vectorList)
+        public static Vector3List GetRoundedVector3List(this Vector3List vectorList)
         {
             Vector3List newVectorList = new Vector3List();
 
@@ -66,7 +66,7 @@ namespace Cad.PlugIns.IfcExport.Helper
         /// </summary>
         /// <param name="vector">Vector3 to adapt.</param>
         /// <returns>New Vector3 with rounded coordinates.</returns>
-        public static Vector3 GetRoundedVector3(Vector3 vector)
+        public static Vector3 GetRoundedVector3(this Vector3 vector)
         {
             // Coordinates that differ only past the sixth decimal become equal, so vectors rounded
             // here can act as matching keys in the Points dictionary.
