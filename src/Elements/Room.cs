@@ -366,7 +366,7 @@ namespace Cad.PlugIns.IfcExport.Elements
         /// <param name="model"></param>
         /// <param name="pnts"></param>
         /// <returns></returns>
-        private static IfcPolyline BuildPolyline(XbimModel model, Vector2List pnts)
+        internal static IfcPolyline BuildPolyline(XbimModel model, Vector2List pnts)
         {
             //define boundary of ifc room geometry
             IfcPolyline polyline = model.Instances.New<IfcPolyline>();

@@ -107,7 +107,7 @@ namespace Cad.PlugIns.IfcExport.Elements
 
                 var profile = model.Instances.New<IfcArbitraryClosedProfileDef>();
                 profile.ProfileType = IfcProfileTypeEnum.AREA;
-                profile.OuterCurve = BuildPolyline(model, outline);
+                profile.OuterCurve = Room.BuildPolyline(model, outline);
 
                 var extrudedAreaSolid = model.Instances.New<IfcExtrudedAreaSolid>();
                 extrudedAreaSolid.Depth = baseWall.Height;
@@ -135,7 +135,7 @@ namespace Cad.PlugIns.IfcExport.Elements
                         }
 
                         var halfSpaceSolid = model.Instances.New<IfcPolygonalBoundedHalfSpace>();
-                        halfSpaceSolid.PolygonalBoundary = BuildPolyline(model, pgon.Points);
+                        halfSpaceSolid.PolygonalBoundary = Room.BuildPolyline(model, pgon.Points);
                         halfSpaceSolid.Position = model.Instances.New<IfcAxis2Placement3D>();
                         halfSpaceSolid.Position.Location = model.Instances.New<IfcCartesianPoint>();
                         halfSpaceSolid.Position.Location.SetXYZ(0, 0, 0);
@@ -193,21 +193,6 @@ namespace Cad.PlugIns.IfcExport.Elements
                 }
             }
             return null;
-        }
-
-        /// <summary>
-        /// Builds a polyline through the points, closed by repeating the first point.
-        /// </summary>
-        private static IfcPolyline BuildPolyline(XbimModel model, Vector2List points)
-        {
-            var polyline = model.Instances.New<IfcPolyline>();
-            foreach (Vector2 point in points.Concat(new[] { points[0] }))
-            {
-                var cartesianPoint = model.Instances.New<IfcCartesianPoint>();
-                cartesianPoint.SetXY(point.x, point.y);
-                polyline.Points.Add(cartesianPoint);
-            }
-            return polyline;
         }
     }
 }

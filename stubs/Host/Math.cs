@@ -58,7 +58,6 @@ namespace Cad.CyMath
         public bool Equals(Vector3 other) => this.x == other.x && this.y == other.y && this.z == other.z;
         public override bool Equals(object obj) => obj is Vector3 v && this.Equals(v);
         public override int GetHashCode() => this.x.GetHashCode() ^ (this.y.GetHashCode() * 397) ^ (this.z.GetHashCode() * 7919);
-        public override string ToString() => FormattableString.Invariant($"({this.x}, {this.y}, {this.z})");
     }
 
     /// <summary>An affine transformation: three axes and an origin.</summary>
