@@ -48,7 +48,7 @@ namespace HostDemo
                     throw new FormatException(string.Format("{0}, Zeile {1}: \"{2}\" kann nicht gelesen werden ({3})", path, i + 1, line, e.Message));
                 }
             }
-            reader.Document.Views.Add(new View(new ViewMap2D(new ViewManTopView(reader.Document))));
+            reader.Document.Views.Add(new CyView(new ViewMap2D(new ViewManTopView(reader.Document))));
             return reader.Document;
         }
 

@@ -50,7 +50,7 @@ namespace Cad.CyCore
         public void New2DView()
         {
             var document = Application.ActiveDocument;
-            document.Views.Add(new View(new ViewMap2D(new ViewManTopView(document))));
+            document.Views.Add(new CyView(new ViewMap2D(new ViewManTopView(document))));
         }
     }
 
@@ -73,9 +73,9 @@ namespace Cad.CyCore
     }
 
     /// <summary>A view of the document.</summary>
-    public class View : IView
+    public class CyView : IView
     {
-        public View(IViewMap map)
+        public CyView(IViewMap map)
         {
             this.ViewMap = map;
         }
