@@ -31,7 +31,7 @@ namespace Cad.PlugIns.IfcExport.Tests
             Assert.Same(tool, category.CategoryTools.Single());
             Assert.NotNull(category.CategoryAndToolsImageList.Images[category.CategoryImageIndex]);
             Assert.IsType<IfcWriter>(IOManager.IORegistry[CyFileType.Graphics2D].FindWriterByExtension("x.ifc"));
-            Assert.Empty(TestHost.Load().MenuEntries.Where(e => e.Category == MenuCategories.Help));
+            Assert.DoesNotContain(TestHost.Load().MenuEntries, e => e.Category == MenuCategories.Help);
 
             Application.AppGuid = Guid.NewGuid();
             var other = new TestHost();
