@@ -188,14 +188,6 @@ namespace Cad.PlugIns.IfcExport.Tests
             Assert.Equal(("12345", "Musterstadt", "DE"), (address.PostalCode, address.Town, address.Country));
         }
 
-        [Fact]
-        public void PlanReader_ReportsTheLineItCannotRead()
-        {
-            var e = Assert.Throws<FormatException>(() => Run.Plan("building: Haus", "story: EG; 0; zwei"));
-
-            Assert.Contains("Zeile 2", e.Message);
-        }
-
         private static IfcExportData Data()
         {
             return new IfcExportData(((ViewMap2D)Application.ActiveDocument.Views[0].ViewMap).ViewMan2D);

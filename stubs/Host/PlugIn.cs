@@ -63,7 +63,6 @@ namespace Cad.CyCore.PlugIn
             this.Category = category;
             this.SubCategory = subCategory;
             this.Handler = handler;
-            this.Index = index;
         }
 
         public IPlugIn PlugIn { get; }
@@ -71,7 +70,6 @@ namespace Cad.CyCore.PlugIn
         public MenuCategories Category { get; }
         public SubMenuCategories SubCategory { get; }
         public MenuEntryEventHandler Handler { get; }
-        public int Index { get; }
         public MenuEntryActivation Activate { get; set; }
     }
 
@@ -80,11 +78,9 @@ namespace Cad.CyCore.PlugIn
     {
         public RibbonTabData(string key, ImageList images)
         {
-            this.Key = key;
             this.Images = images;
         }
 
-        public string Key { get; }
         public ImageList Images { get; }
         public string RibbonText { get; set; }
         public List<RibbonGroupData> Groups { get; } = new List<RibbonGroupData>();
@@ -95,10 +91,8 @@ namespace Cad.CyCore.PlugIn
     {
         public RibbonGroupData(string key)
         {
-            this.Key = key;
         }
 
-        public string Key { get; }
         public string GroupText { get; set; }
         public ToolsDataList ToolsDataList { get; } = new ToolsDataList();
     }
@@ -227,11 +221,9 @@ namespace Cad.CyUtil.IO
     {
         public FileTypeDescription(string description, int extensionCount)
         {
-            this.Description = description;
             this.Extensions = new string[extensionCount];
         }
 
-        public string Description { get; }
         public string[] Extensions { get; }
     }
 

@@ -19,19 +19,14 @@ namespace Xbim.Ifc2x3.GeometryResource
     {
         [Step(1, Mandatory = true)] public ItemSet<double> Coordinates { get; } = new ItemSet<double>();
 
-        /// <summary>Gets or sets the first coordinate.</summary>
-        public double X { get => this.Get(0); set => this.Set(0, value); }
+        /// <summary>Sets the first coordinate.</summary>
+        public double X { set => this.Set(0, value); }
 
-        /// <summary>Gets or sets the second coordinate.</summary>
-        public double Y { get => this.Get(1); set => this.Set(1, value); }
+        /// <summary>Sets the second coordinate.</summary>
+        public double Y { set => this.Set(1, value); }
 
-        /// <summary>Gets or sets the third coordinate; setting it makes the point 3D.</summary>
-        public double Z { get => this.Get(2); set => this.Set(2, value); }
-
-        private double Get(int index)
-        {
-            return index < this.Coordinates.Count ? this.Coordinates[index] : 0.0;
-        }
+        /// <summary>Sets the third coordinate; setting it makes the point 3D.</summary>
+        public double Z { set => this.Set(2, value); }
 
         private void Set(int index, double value)
         {

@@ -169,8 +169,6 @@ namespace Xbim.XbimExtensions
                     return Real(real);
                 case int number:
                     return number.ToString(CultureInfo.InvariantCulture);
-                case long number:
-                    return number.ToString(CultureInfo.InvariantCulture);
                 case Enum enumeration:
                     return "." + enumeration.ToString().ToUpperInvariant() + ".";
                 case IExpressValue express:

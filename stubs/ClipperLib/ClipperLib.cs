@@ -1,3 +1,5 @@
+// Replacement of the ClipperLib polygon clipper, written from the plug-in's calls: the clip
+// types, points and the Clipper that Room, Floor and Ceiling call; the work is handed on to Clipper2.
 namespace ClipperLib
 {
     /// <summary>
@@ -27,12 +29,6 @@ namespace ClipperLib
         pftPositive,
         pftNegative
     };
-
-    internal enum EdgeSide { esLeft, esRight };
-    internal enum Direction { dRightToLeft, dLeftToRight };
-
-    public enum JoinType { jtSquare, jtRound, jtMiter };
-    public enum EndType { etClosedPolygon, etClosedLine, etOpenButt, etOpenSquare, etOpenRound };
 
     /// <summary>
     /// A point with integer coordinates.
