@@ -1,7 +1,6 @@
 namespace HostDemo
 {
     using System;
-    using System.Collections.Generic;
     using System.Drawing;
     using System.IO;
     using System.Linq;
@@ -44,21 +43,11 @@ namespace HostDemo
         /// <summary>Gets the loaded plug-in.</summary>
         public IfcExport PlugIn { get; }
 
-        /// <summary>Gets the menu entries the plug-in added.</summary>
-        public List<PlugInMenuEntry> MenuEntries { get; } = new List<PlugInMenuEntry>();
-
-        /// <summary>Gets the tool categories the plug-in added.</summary>
-        public List<CategoryToolsData> ToolCategories { get; } = new List<CategoryToolsData>();
-
-        /// <summary>Gets the ribbon tabs the plug-in added.</summary>
-        public List<RibbonTabData> RibbonTabs { get; } = new List<RibbonTabData>();
-
         /// <summary>Gets the view the handlers work on: the document's first view.</summary>
         public static IView ActiveView => Cad.CyCore.Application.ActiveDocument.Views.FirstOrDefault();
 
         public void MenuAddEntry(PlugInMenuEntry entry)
         {
-            this.MenuEntries.Add(entry);
             var parent = entry.Category == MenuCategories.Help ? this.m_Help : this.m_Export;
             parent.DropDownItems.Add(new ToolStripMenuItem(entry.Text, null, (s, e) => entry.Handler(ActiveView, entry.PlugIn.Name)));
         }
@@ -72,12 +61,10 @@ namespace HostDemo
 
         public void CategoryAddTools(CategoryToolsData category, object parent, string key)
         {
-            this.ToolCategories.Add(category);
         }
 
         public void AddRibbonTabWithGroupsAndTools(RibbonTabData tab)
         {
-            this.RibbonTabs.Add(tab);
             foreach (var group in tab.Groups)
             {
                 this.m_Ribbon.Items.Add(new ToolStripLabel(tab.RibbonText + " / " + group.GroupText));

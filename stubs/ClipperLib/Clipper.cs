@@ -1,35 +1,7 @@
-// Replacement of the ClipperLib polygon clipper, written from the plug-in's calls: the clip
-// types, points and the Clipper that Room, Floor and Ceiling call; the work is handed on to Clipper2.
+// Replacement of ClipperLib's Clipper and IntPoint, written from the calls of Room, Floor and
+// Ceiling, handing the work on to Clipper2.
 namespace ClipperLib
 {
-    /// <summary>
-    /// Boolean operation applied between subject and clip polygons.
-    /// </summary>
-    public enum ClipType
-    {
-        ctIntersection,
-        ctUnion,
-        ctDifference,
-        ctXor
-    };
-
-    public enum PolyType
-    {
-        ptSubject,
-        ptClip
-    };
-
-    /// <summary>
-    /// Rule that decides which regions count as inside a polygon.
-    /// </summary>
-    public enum PolyFillType
-    {
-        pftEvenOdd,
-        pftNonZero,
-        pftPositive,
-        pftNegative
-    };
-
     /// <summary>
     /// A point with integer coordinates.
     /// </summary>
