@@ -17,6 +17,7 @@ using Cad.PlugIns.IfcExport.Elements;
 using FenviVan.BatiAEC.Elements.Roof;
 using Xbim.Ifc2x3.ActorResource;
 using Xbim.Ifc2x3.Extensions;
+using Xbim.Ifc2x3.GeometricModelResource;
 using Xbim.Ifc2x3.PresentationOrganizationResource;
 using Xbim.Ifc2x3.ProductExtension;
 using Xbim.Ifc2x3.SharedBldgElements;
@@ -139,8 +140,22 @@ namespace Cad.PlugIns.IfcExport.Tests
             }).ToArray());
             var roofs = BaseObjectCollList.CreateFromList(document.FindBaseObjectsByType<BaseRoofShape>(false).ToList());
 
-            Assert.Equal("Clipping", Body(builder, document, roofs));
-            Assert.Equal("SweptSolid", Body(builder, document, new BaseObjectCollList()));
+            Assert.Equal("Clipping", Body(builder, document, roofs, out _));
+            Assert.Equal("SweptSolid", Body(builder, document, new BaseObjectCollList(), out _));
+        }
+
+        [Theory]
+        [InlineData("Room")]
+        [InlineData("Floor")]
+        [InlineData("Ceiling")]
+        public void RoofOverBothArmsOfAUShape_CutsEachOverlapApart(string builder)
+        {
+            const string U = "0 0; 6 0; 6 4; 4 4; 4 1; 2 1; 2 4; 0 4";
+            var document = Run.Plan(OneStory.Concat(new[] { "room: R; 0.2; " + U, "ceiling: C; auto; 0.2; " + U, "roof: shape; D; -1 2; 7 6; -1.5; 2; 0.2" }).ToArray());
+            var roofs = BaseObjectCollList.CreateFromList(document.FindBaseObjectsByType<BaseRoofShape>(false).ToList());
+
+            Assert.Equal("Clipping", Body(builder, document, roofs, out var model));
+            Assert.Equal(2, model.Instances.OfType<IfcPolygonalBoundedHalfSpace>().Count());
         }
 
         [Theory]
@@ -150,7 +165,7 @@ namespace Cad.PlugIns.IfcExport.Tests
         {
             var document = Run.Plan(OneStory.Concat(new[] { element, opening }).ToArray());
 
-            Assert.Equal("Clipping", Body(builder, document, new BaseObjectCollList()));
+            Assert.Equal("Clipping", Body(builder, document, new BaseObjectCollList(), out _));
         }
 
         [Fact]
@@ -199,9 +214,9 @@ namespace Cad.PlugIns.IfcExport.Tests
         }
 
         /// <summary>Builds the element of the first story with a builder; gives its body's representation type.</summary>
-        private static string Body(string builder, CyDocument document, BaseObjectCollList roofs)
+        private static string Body(string builder, CyDocument document, BaseObjectCollList roofs, out XbimModel model)
         {
-            var model = NewModel(out var storey, out var layer);
+            model = NewModel(out var storey, out var layer);
             var rooms = BaseObjectCollList.CreateFromList(document.FindBaseObjectsByType<BRoom>(false).ToList());
             var story = document.Objects[0].ParentStory;
             if (builder == "Room")

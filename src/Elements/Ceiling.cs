@@ -293,10 +293,9 @@ namespace Cad.PlugIns.IfcExport.Elements
                             Vector3List roofSurfaceVectors = Rounder.GetRoundedVector3List(poly3.Points);
 
                             // The ceiling contour is rounded the same way as the roof points, so
-                            // both outlines share one coordinate grid.
-                            Poly2 foundIntersection = PolygonIntersection(Rounder.GetRoundedVector2List(baseCeiling.Contour.Points), roofSurfaceVectors);
-
-                            if (foundIntersection.Points.Count > 0)
+                            // both outlines share one coordinate grid. Each separate overlap is
+                            // cut on its own.
+                            foreach (Poly2 foundIntersection in PolygonIntersection(Rounder.GetRoundedVector2List(baseCeiling.Contour.Points), roofSurfaceVectors))
                             {
                                 foundIntersection.Closed = true;
                                 foundIntersection.Winding = WindingRule.Clockwise;
@@ -378,7 +377,7 @@ namespace Cad.PlugIns.IfcExport.Elements
             }
         }
 
-        private static Poly2 PolygonIntersection(Vector2List poly2, Vector3List poly3)
+        private static List<Poly2> PolygonIntersection(Vector2List poly2, Vector3List poly3)
         {
             // via Clipper Lib
 
@@ -397,23 +396,21 @@ namespace Cad.PlugIns.IfcExport.Elements
             // outline therefore leaves its doubly covered parts as holes.
             c.Execute(ClipType.ctIntersection, solution, PolyFillType.pftEvenOdd);
 
-            Poly2 returnValue = new Poly2();
-            // The points of every result path are appended in order into one Poly2. If the roof
-            // and ceiling overlap in several separate pieces, their corners end up in a single
-            // point list.
-            foreach (IntPoint pt in solution.SelectMany(p => p))
+            List<Poly2> returnValue = new List<Poly2>();
+            // Every result path becomes a Poly2 of its own, so several separate pieces where the
+            // roof and ceiling overlap stay apart. An empty list means no overlap.
+            foreach (List<IntPoint> path in solution)
             {
-                // Scaling back divides by the same factor and rounds to six decimals, so the
-                // points match the rounded input grid.
-                returnValue.Points.Add(new Vector2(Math.Round(pt.X / 1000000.0, 6), Math.Round(pt.Y / 1000000.0, 6)));
-            }
-
-            // Closed and Winding are set only for a non-empty result. An empty Poly2 means no
-            // overlap, and the caller tests for that through Points.Count.
-            if (returnValue.Points.Count > 0)
-            {
-                returnValue.Closed = true;
-                returnValue.Winding = WindingRule.Clockwise;
+                Poly2 piece = new Poly2();
+                foreach (IntPoint pt in path)
+                {
+                    // Scaling back divides by the same factor and rounds to six decimals, so the
+                    // points match the rounded input grid.
+                    piece.Points.Add(new Vector2(Math.Round(pt.X / 1000000.0, 6), Math.Round(pt.Y / 1000000.0, 6)));
+                }
+                piece.Closed = true;
+                piece.Winding = WindingRule.Clockwise;
+                returnValue.Add(piece);
             }
 
             return returnValue;

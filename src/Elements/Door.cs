@@ -67,6 +67,7 @@ namespace Cad.PlugIns.IfcExport.Elements
         /// <returns></returns>
         private static IfcDoor Build(XbimModel model, BaseDoor baseDoor, IfcOpeningElement openingElement, Dictionary<Vector3, IfcCartesianPoint> points,CyProgressDialog progressBar,IfcPresentationLayerAssignment presentationLayerAssignment,IfcBuildingStorey ifcBuildingStorey)
         {
+            List<Vector3> newPoints = new List<Vector3>();
             using (XbimReadWriteTransaction txn = model.BeginTransaction("Create Door"))
             {
                 IfcDoor ifcDoor = model.Instances.New<IfcDoor>();
@@ -112,6 +113,7 @@ namespace Cad.PlugIns.IfcExport.Elements
                                 ifcPolyLoop.Polygon.Add(ifcCartesianPoint);
 
                                 points.Add(point, ifcCartesianPoint);
+                                newPoints.Add(point);
                             }
                             else
                             {//Point already exist
@@ -189,6 +191,8 @@ namespace Cad.PlugIns.IfcExport.Elements
                 }
             }
 
+            // The rolled-back points leave the shared table with their transaction.
+            newPoints.ForEach(point => points.Remove(point));
             return null;
         }
 

@@ -162,7 +162,7 @@ namespace Cad.PlugIns.IfcExport.Elements
 
         /// <summary>
         /// Each opening becomes a polygonal half-space subtracted from the current solid. The
-        /// polyline is left open, with no repeated first point.
+        /// polyline is closed by repeating its first point.
         /// </summary>
         private static void AddOpenings(XbimModel model, BaseOpeningList openings, IfcShapeRepresentation facetationRep, IfcExtrudedAreaSolid extrudedArea)
         {
@@ -173,7 +173,7 @@ namespace Cad.PlugIns.IfcExport.Elements
                     Poly2 openingPoly2 = opening.GetOpeningPoly2(BaseOpening.OpeningContourType.CONTOUR);
                     openingPoly2.Transform(opening.Transformation.Matrix);
                     // The reversed point order gives the boundary its winding. Closed is cleared
-                    // so the closing point is not repeated in the polyline.
+                    // so the closing point is added only once, after the loop below.
                     openingPoly2.Revert();
                     openingPoly2.Closed = false;
                     // build opening contour polyline
@@ -185,6 +185,9 @@ namespace Cad.PlugIns.IfcExport.Elements
                         point.Y = p.y;
                         polyline.Points.Add(point);
                     }
+                    var closingPoint = model.Instances.New<IfcCartesianPoint>();
+                    closingPoint.SetXY(openingPoly2.Points[0].x, openingPoly2.Points[0].y);
+                    polyline.Points.Add(closingPoint);
 
                     var plane = model.Instances.New<IfcPolygonalBoundedHalfSpace>();
                     plane.PolygonalBoundary = polyline;
@@ -240,9 +243,8 @@ namespace Cad.PlugIns.IfcExport.Elements
                             // Both outlines are rounded first so that nearly shared edges meet in
                             // the intersection.
                             Vector3List p3_points = Rounder.GetRoundedVector3List(p3.Points);
-                            // Schnittfläche von Raumkontur und Dachfläche
-                            Poly2 p2 = SubstractPoly2(Rounder.GetRoundedVector2List(room.Contour.Points), p3_points);
-                            if (p2.Points.Count > 0)
+                            // Schnittflächen von Raumkontur und Dachfläche, jede für sich
+                            foreach (Poly2 p2 in SubstractPoly2(Rounder.GetRoundedVector2List(room.Contour.Points), p3_points))
                             {
                                 p2.Closed = true;
                                 p2.Winding = Cad.CyMath.Util.WindingRule.LEFT_HAND_SCREEN_CS;
@@ -342,10 +344,11 @@ namespace Cad.PlugIns.IfcExport.Elements
 
         /// <summary>
         /// Despite its name, this returns the intersection of the roof surface (X/Y only, Z
-        /// dropped) with the room outline. Coordinates are scaled by 1,000,000 for Clipper's
-        /// integer points; for example 2.5 becomes 2500000.
+        /// dropped) with the room outline, one polygon for each separate overlap region.
+        /// Coordinates are scaled by 1,000,000 for Clipper's integer points; for example 2.5
+        /// becomes 2500000.
         /// </summary>
-        private static Poly2 SubstractPoly2(Vector2List q, Vector3List p)
+        private static List<Poly2> SubstractPoly2(Vector2List q, Vector3List p)
         {
             ClipperLib.Clipper c = new ClipperLib.Clipper(0);
 
@@ -357,21 +360,22 @@ namespace Cad.PlugIns.IfcExport.Elements
             List<List<ClipperLib.IntPoint>> solution = new List<List<ClipperLib.IntPoint>>();
             c.Execute(ClipperLib.ClipType.ctIntersection, solution, ClipperLib.PolyFillType.pftEvenOdd);
 
-            Poly2 p2 = new Poly2();
-            // All result rings are flattened into one point list, so several separate overlap
-            // regions end up joined as a single polygon.
-            foreach (var po in solution.SelectMany(a => a))
+            List<Poly2> regions = new List<Poly2>();
+            // Each result ring is a separate overlap region and becomes a polygon of its own.
+            foreach (var ring in solution)
             {
-                // Dividing back and rounding to 6 decimals undoes the scaling without adding float
-                // noise.
-                p2.Points.Add(new Vector2(Math.Round(po.X / 1000000.0, 6), Math.Round(po.Y / 1000000.0, 6)));
-            }
-            if (p2.Points.Count > 0)
-            {
+                Poly2 p2 = new Poly2();
+                foreach (var po in ring)
+                {
+                    // Dividing back and rounding to 6 decimals undoes the scaling without adding
+                    // float noise.
+                    p2.Points.Add(new Vector2(Math.Round(po.X / 1000000.0, 6), Math.Round(po.Y / 1000000.0, 6)));
+                }
                 p2.Closed = true;
                 p2.Winding = Cad.CyMath.Util.WindingRule.LEFT_HAND_SCREEN_CS;
+                regions.Add(p2);
             }
-            return p2;
+            return regions;
         }
     }
 }

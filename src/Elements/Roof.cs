@@ -38,7 +38,7 @@ namespace Cad.PlugIns.IfcExport.Elements
                 return;
             var progress = new CyProgressDialog
             {
-                OverallMaximum = 1,
+                OverallMaximum = aecRoofElements.Count,
                 OverallText = Strings.strRoof,
                 OverallValue = 0,
                 ShowBothBars = false
@@ -92,6 +92,7 @@ namespace Cad.PlugIns.IfcExport.Elements
             var node = element.GetVisualizationObject().Clone(false, false);
             var mesh = new BMeshObject(CyCore.Application.ActiveDocument, node, String.Empty);
             var polys = mesh.FacesPolys;
+            var newPoints = new List<Vector3>();
             using (var txn = model.BeginTransaction("Create RoofConstruction"))
             {
                 var ifcRoof = model.Instances.New<IfcRoof>();
@@ -135,6 +136,7 @@ namespace Cad.PlugIns.IfcExport.Elements
                                 cartesianPoint.Z = point.z;
                                 polyLoop.Polygon.Add(cartesianPoint);
                                 points.Add(point, cartesianPoint);
+                                newPoints.Add(point);
                             }
                             else
                                 polyLoop.Polygon.Add(points[point]);
@@ -205,6 +207,8 @@ namespace Cad.PlugIns.IfcExport.Elements
                     return ifcRoof;
                 }
             }
+            // The rolled-back points leave the shared dictionary with their transaction.
+            newPoints.ForEach(point => points.Remove(point));
             return null;
         }
         
@@ -215,6 +219,7 @@ namespace Cad.PlugIns.IfcExport.Elements
         /// </summary>
         public static IfcWindow CreateRoofWindow(XbimModel model, BaseOpening baseWindow, IfcOpeningElement openingElement, Dictionary<Vector3, IfcCartesianPoint> points, CyProgressDialog progressBar, IfcPresentationLayerAssignment presentationLayerAssignment, IfcBuildingStorey ifcBuildingStorey)
         {
+            var newPoints = new List<Vector3>();
             using (var txn = model.BeginTransaction("Create Window"))
             {
                 var ifcWindow = model.Instances.New<IfcWindow>();
@@ -258,6 +263,7 @@ namespace Cad.PlugIns.IfcExport.Elements
                                     cartesianPoint.Z = point.z;
                                     polyLoop.Polygon.Add(cartesianPoint);
                                     points.Add(point, cartesianPoint);
+                                    newPoints.Add(point);
                                 }
                                 else
                                     polyLoop.Polygon.Add(points[point]);
@@ -314,6 +320,7 @@ namespace Cad.PlugIns.IfcExport.Elements
                     return ifcWindow;
                 }
             }
+            newPoints.ForEach(point => points.Remove(point));
             return null;
         }
     }

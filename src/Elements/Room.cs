@@ -184,18 +184,17 @@ namespace Cad.PlugIns.IfcExport.Elements
                             {
                                 Vector3List roofGeoPnts = Rounder.GetRoundedVector3List(roofGeo.Points);
                                 //get inner area of room contour and roof geometry
-                                Poly2 pgon = IntersectLists(pointsFootprint, roofGeoPnts);
-
-                                //process only of pgon valid - has any points
-                                if (pgon.Points.Count > 0)
+                                //process each separate overlap on its own
+                                foreach (Poly2 pgon in IntersectLists(pointsFootprint, roofGeoPnts))
                                 {
                                     pgon.Closed = true;
                                     pgon.Winding = WindingRule.Negative;
                                     Plane roofSurfacePlane = roofGeo.GetPolygonPlane();
 
-                                    // Absolute height of the room top: with level 3.00, floor 0.20
-                                    // and storey 2.80, Depth is 2.60 and the top is 5.60.
-                                    double maxRoomZ = extrudedAreaSolid.Depth + room.Story.Level;
+                                    // Absolute height of the room top, which starts on the floor
+                                    // slab: with level 3.00, floor 0.20 and storey 2.80, Depth is
+                                    // 2.60 and the top is 5.80.
+                                    double maxRoomZ = extrudedAreaSolid.Depth + room.Story.Level + room.Floor.Thickness;
                                     // The roof face cuts only if one of the overlap corners lies
                                     // below the room top; otherwise the face is skipped.
                                     if (pgon.Points.Cast<Vector2>().Select(a => roofSurfacePlane.GetPointInPlane(a.x, a.y)).Any(a => a.z < maxRoomZ))
@@ -391,12 +390,13 @@ namespace Cad.PlugIns.IfcExport.Elements
         }
 
         /// <summary>
-        /// Return 2d representation of inner area between two bounding geometries.
+        /// Return 2d representation of inner area between two bounding geometries, one polygon
+        /// for each separate overlap.
         /// </summary>
         /// <param name="bottomPlane">points baseplane</param>
         /// <param name="topPlane">top object (ie roof surface)</param>
         /// <returns></returns>
-        internal static Poly2 IntersectLists(Vector2List bottomPlane, Vector3List topPlane)
+        internal static List<Poly2> IntersectLists(Vector2List bottomPlane, Vector3List topPlane)
         {
             //create instance of clipper
             ClipperLib.Clipper clip = new ClipperLib.Clipper();
@@ -411,22 +411,24 @@ namespace Cad.PlugIns.IfcExport.Elements
             // Even-odd fill; which ring is the subject and which is the clip does not change an
             // intersection.
             clip.Execute(ClipperLib.ClipType.ctIntersection, solution, ClipperLib.PolyFillType.pftEvenOdd);
-            //create result geometry
-            Poly2 resultGeo = new Poly2();
-            //add points to plane
-            foreach (var point in solution.SelectMany(a => a))
+            //create result geometry: one polygon for each ring of the solution
+            List<Poly2> result = new List<Poly2>();
+            foreach (var ring in solution)
             {
-                // Scales back and rounds to 6 decimals, the same grid used for the scaling, so
-                // 1234567 becomes 1.234567.
-                resultGeo.Points.Add(new Vector2(Math.Round(point.X / 1000000.0, 6), Math.Round(point.Y / 1000000.0, 6)));
-            }
-            if (resultGeo.Points.Count > 0)
-            {
+                Poly2 resultGeo = new Poly2();
+                //add points to plane
+                foreach (var point in ring)
+                {
+                    // Scales back and rounds to 6 decimals, the same grid used for the scaling, so
+                    // 1234567 becomes 1.234567.
+                    resultGeo.Points.Add(new Vector2(Math.Round(point.X / 1000000.0, 6), Math.Round(point.Y / 1000000.0, 6)));
+                }
                 resultGeo.Closed = true;
                 resultGeo.Winding = WindingRule.Negative;
+                result.Add(resultGeo);
             }
             //return geo
-            return resultGeo;
+            return result;
         }
     }
 }

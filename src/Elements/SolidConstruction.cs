@@ -87,6 +87,7 @@ namespace Cad.PlugIns.IfcExport.Elements
                 meshObject = x as BMeshObject;
 
             var facesOrig = meshObject.FacesPolys;
+            var newPoints = new List<Vector3>();
 
             using (XbimReadWriteTransaction txn = model.BeginTransaction("Create SolidConstruction"))
             {
@@ -130,6 +131,7 @@ namespace Cad.PlugIns.IfcExport.Elements
                                 p.Z = pt.z;
                                 loop.Polygon.Add(p);
                                 points.Add(pt, p);
+                                newPoints.Add(pt);
                             }
                             else
                             {
@@ -173,6 +175,8 @@ namespace Cad.PlugIns.IfcExport.Elements
                     return ifcSolid;
                 }
             }
+            // The rolled-back points leave the caller's dictionary with their transaction.
+            newPoints.ForEach(pt => points.Remove(pt));
             return null;
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Cad.CyAEC.Elements;
@@ -100,6 +101,7 @@ namespace Cad.PlugIns.IfcExport.Elements
         /// <returns>Ifc stair.</returns>
         private static IfcStair BuildStair(XbimModel model, BaseStair stair, IfcExportData exportData, CyProgressDialog progress)
         {
+            List<Vector3> newPoints = new List<Vector3>();
             using (XbimReadWriteTransaction txn = model.BeginTransaction("Create Stair"))
             {
                 IfcStair ifcStair = model.Instances.New<IfcStair>();
@@ -142,6 +144,7 @@ namespace Cad.PlugIns.IfcExport.Elements
                                 p.Z = pt.z;
                                 loop.Polygon.Add(p);
                                 exportData.Points.Add(pt, p);
+                                newPoints.Add(pt);
                             }
                             else
                             {
@@ -190,6 +193,8 @@ namespace Cad.PlugIns.IfcExport.Elements
                     return ifcStair;
                 }
             }
+            // The rolled-back points leave the point cache with their transaction.
+            newPoints.ForEach(pt => exportData.Points.Remove(pt));
             return null;
         }
 

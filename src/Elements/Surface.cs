@@ -83,6 +83,7 @@ namespace Cad.PlugIns.IfcExport.Elements
 			// read without touching the displayed scene.
 			ISceneNode sceneNode = baseSurface.GetVisualizationObject().Clone(false, false);
 			Poly3ExList poly3ExList = new BMeshObject(Cad.CyCore.Application.ActiveDocument, sceneNode, string.Empty).FacesPolys;
+			List<Vector3> newPoints = new List<Vector3>();
 
 			using (XbimReadWriteTransaction txn = model.BeginTransaction("Create Surface"))
 			{
@@ -131,9 +132,9 @@ namespace Cad.PlugIns.IfcExport.Elements
 								ifcPolyLoop.Polygon.Add(ifcCartesianPoint);
 
 								// A point is added to the cache before the commit; if validation
-								// later fails, the cache still holds a point from a transaction
-								// that was not committed.
+								// later fails, it is taken out of the cache again below.
 								points.Add(vector3, ifcCartesianPoint);
+								newPoints.Add(vector3);
 							}
 							else
 							{
@@ -194,6 +195,7 @@ namespace Cad.PlugIns.IfcExport.Elements
 				}
 			}
 
+			newPoints.ForEach(vector3 => points.Remove(vector3));
 			return null;
 		}
 	}

@@ -126,8 +126,8 @@ namespace Cad.PlugIns.IfcExport.Elements
                 foreach (var roof in roofs.OfType<BaseRoofShape>())
                 {
                     foreach (Poly3 roofGeo in roof.GetSurfaces(RoofStyleBaseProperties.RoofSurfaceFlags.Underside))
+                    foreach (Poly2 pgon in Room.IntersectLists(outline, Rounder.GetRoundedVector3List(roofGeo.Points)))
                     {
-                        Poly2 pgon = Room.IntersectLists(outline, Rounder.GetRoundedVector3List(roofGeo.Points));
                         Plane roofSurfacePlane = roofGeo.GetPolygonPlane();
                         if (pgon.Points.Count == 0 || !pgon.Points.Any(a => roofSurfacePlane.GetPointInPlane(a).z < baseZ + baseWall.Height))
                         {

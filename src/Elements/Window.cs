@@ -69,6 +69,7 @@ namespace Cad.PlugIns.IfcExport.Elements
         /// </summary>
         private static IfcWindow CreateWindow(XbimModel model, BaseOpening baseOpening, IfcOpeningElement opening, Dictionary<Vector3, IfcCartesianPoint> points, CyProgressDialog progressBar, IfcPresentationLayerAssignment presentationLayerAssignment, IfcBuildingStorey ifcBuildingStorey)
         {
+            List<Vector3> newPoints = new List<Vector3>();
             using (XbimReadWriteTransaction txn = model.BeginTransaction("Create Window"))
             {
 
@@ -110,6 +111,7 @@ namespace Cad.PlugIns.IfcExport.Elements
                                 ifcCartesianPoint.Z = point.z;
                                 ifcPolyLoop.Polygon.Add(ifcCartesianPoint);
                                 points.Add(point, ifcCartesianPoint);
+                                newPoints.Add(point);
                             }
                             else
                                 ifcPolyLoop.Polygon.Add(points[point]);
@@ -165,7 +167,9 @@ namespace Cad.PlugIns.IfcExport.Elements
                 }
             }
             // Reached only when validation reports errors; the transaction is then disposed
-            // without Commit, so the window, its geometry and its placement are not kept.
+            // without Commit, so the window, its geometry, its placement and its new points in
+            // the shared dictionary are not kept.
+            newPoints.ForEach(point => points.Remove(point));
             return null;
         }
     }
