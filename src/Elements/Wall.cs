@@ -129,7 +129,7 @@ namespace Cad.PlugIns.IfcExport.Elements
                     foreach (Poly2 pgon in Room.IntersectLists(outline, Rounder.GetRoundedVector3List(roofGeo.Points)))
                     {
                         Plane roofSurfacePlane = roofGeo.GetPolygonPlane();
-                        if (pgon.Points.Count == 0 || !pgon.Points.Any(a => roofSurfacePlane.GetPointInPlane(a).z < baseZ + baseWall.Height))
+                        if (!pgon.Points.Any(a => roofSurfacePlane.GetPointInPlane(a).z < baseZ + baseWall.Height))
                         {
                             continue;
                         }
