@@ -137,7 +137,7 @@ namespace Cad.PlugIns.IfcExport
             // The copy runs from source into this, so the new instance shares the source's
             // category selection, selected objects and reference view but gets its own foil and
             // type lists.
-            source.CopyValuesFrom(this);
+            source.CopyValuesInto(this);
         }
 
         /// <summary>
@@ -334,7 +334,7 @@ namespace Cad.PlugIns.IfcExport
                 throw new BaseArgumentNullException("destination");
             }
 
-            // Copying onto itself returns early, which skips the list copies that CopyValuesFrom
+            // Copying onto itself returns early, which skips the list copies that CopyValuesInto
             // would otherwise make.
             if (destination == this)
             {
@@ -347,7 +347,7 @@ namespace Cad.PlugIns.IfcExport
                 throw new BaseArgumentException("Parameter has not type 'IfcExportData'.", "destination");
             }
 
-            this.CopyValuesFrom(ifcExportData);
+            this.CopyValuesInto(ifcExportData);
         }
 
         /// <summary>
@@ -406,7 +406,7 @@ namespace Cad.PlugIns.IfcExport
         /// <returns>A the IfcExportData.</returns>
         public override object Clone()
         {
-            // CopyValuesFrom shares several references, so the category selection, selected
+            // CopyValuesInto shares several references, so the category selection, selected
             // objects and reference view are not duplicated by this call.
             return new IfcExportData(this);
         }
@@ -540,7 +540,7 @@ namespace Cad.PlugIns.IfcExport
         /// Syncs source to destination.
         /// </summary>
         /// <param name="destination">Destination IfcExportData.</param>
-        private void CopyValuesFrom(IfcExportData destination)
+        private void CopyValuesInto(IfcExportData destination)
         {
             destination.m_FileType = this.m_FileType;
             // Foil and type lists are copied into new instances; the category selection, selected

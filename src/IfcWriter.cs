@@ -78,11 +78,6 @@ namespace Cad.PlugIns.IfcExport
       using (m_Model = XbimModel.CreateTemporaryModel())
       {
         var owner = (Application.ActiveDocument.DataObjects.GetTypedObject(typeof (ProjectOwnerAdressData)) is ProjectOwnerAdressData address) ? address : new ProjectOwnerAdressData();
-        
-        if (!(Application.ActiveDocument.DataObjects.GetTypedObject(typeof (ProjectPlannerAdressData)) is ProjectPlannerAdressData))
-        {
-          new ProjectPlannerAdressData();
-        }
        
         m_Model.Initialise(owner.Name, "Mibero", "IFC Export 1.0", "Mibero", "1.0");
 
@@ -150,9 +145,9 @@ namespace Cad.PlugIns.IfcExport
 
           if (m_ExportData.TypeSelection.Contains(typeof(BaseDormerShape)))
           {
-            var roofShapeList = BaseObjectCollList.CreateFromList(Application.ActiveDocument.FindBaseObjectsByType<BaseDormerShape>(false).Where(a => a.ParentStory == story && a.Foil == foilAec).ToList());
+            var dormerShapes = BaseObjectCollList.CreateFromList(Application.ActiveDocument.FindBaseObjectsByType<BaseDormerShape>(false).Where(a => a.ParentStory == story && a.Foil == foilAec).ToList());
             var dormerWallsList = BaseObjectCollList.CreateFromList(Application.ActiveDocument.FindBaseObjectsByType<BaseWall>(false).Where(a => a.IsDormerWall && a.ParentStory == story && a.Foil == foilAec).ToList());
-            Dormer.BuildDormers(m_Model, dormerWallsList, ifcStory, roofShapes, story, m_ExportData, roofShapeList, layer);
+            Dormer.BuildDormers(m_Model, dormerWallsList, ifcStory, roofShapes, story, m_ExportData, dormerShapes, layer);
           }
 
           if (m_ExportData.TypeSelection.Contains(typeof(BaseStair)))
@@ -303,9 +298,9 @@ namespace Cad.PlugIns.IfcExport
       {
         using (var txn = m_Model.BeginTransaction("Change Unit"))
         {
-          IfcSIUnit newMetr = ua.Units.OfType<IfcSIUnit>().FirstOrDefault(a => a.Name == IfcSIUnitName.METRE && a.Prefix == IfcSIPrefix.MILLI);
+          IfcSIUnit milliMetre = ua.Units.OfType<IfcSIUnit>().FirstOrDefault(a => a.Name == IfcSIUnitName.METRE && a.Prefix == IfcSIPrefix.MILLI);
           // If there is no millimetre unit, the units are left unchanged.
-          if(newMetr != null) newMetr.Prefix = null;
+          if(milliMetre != null) milliMetre.Prefix = null;
           txn.Commit();
         }
       }

@@ -69,11 +69,6 @@ namespace Cad.CyAEC
     {
         public string Name { get; set; }
     }
-
-    /// <summary>The planner of the project.</summary>
-    public class ProjectPlannerAdressData
-    {
-    }
 }
 
 namespace Cad.CyAEC.Collections
