@@ -56,7 +56,7 @@ namespace Cad.PlugIns.IfcExport.Elements
                 {
                     // The returned slab is null when validation fails; that room then has no
                     // floor, and the loop continues.
-                    IfcSlab floor = BuildFloor(model, room, ifcBuildingStorey, level, roofs, presentationLayerAssignment);
+                    BuildFloor(model, room, ifcBuildingStorey, level, roofs, presentationLayerAssignment);
                     dlg.OverallText = room.ItemDescription;
                     dlg.UpdateOverallProgress();
                 }
@@ -108,7 +108,7 @@ namespace Cad.PlugIns.IfcExport.Elements
                 // Openings are applied before roof cuts; each cut wraps the current first item, so
                 // the clipping results nest in call order.
                 AddOpenings(model, room.Floor.Openings, facetationRep, extrudedArea);
-                AddDormers(model, room, levelHeight, roofs, facetationRep, extrudedArea);
+                AddRoofSplit(model, room, levelHeight, roofs, facetationRep, extrudedArea);
 
                 // An empty item list means no cut was made, so the plain extrusion is added as a
                 // swept solid. Otherwise it is already the innermost operand of the clipping
@@ -140,10 +140,10 @@ namespace Cad.PlugIns.IfcExport.Elements
                 floor.Representation = productDefinitionShape;
 
                 // Assign it to a Level
-                var woconstStructure = model.Instances.New<IfcRelContainedInSpatialStructure>();
+                var spatialStructure = model.Instances.New<IfcRelContainedInSpatialStructure>();
 
-                woconstStructure.RelatingStructure = level;
-                woconstStructure.RelatedElements.Add(floor);
+                spatialStructure.RelatingStructure = level;
+                spatialStructure.RelatedElements.Add(floor);
 
                 // Validation covers only instances changed in this transaction. The layer
                 // assignment is added only after it passes, so it never points at a rolled-back
@@ -189,38 +189,38 @@ namespace Cad.PlugIns.IfcExport.Elements
                     closingPoint.SetXY(openingPoly2.Points[0].x, openingPoly2.Points[0].y);
                     polyline.Points.Add(closingPoint);
 
-                    var plane = model.Instances.New<IfcPolygonalBoundedHalfSpace>();
-                    plane.PolygonalBoundary = polyline;
-                    plane.Position = model.Instances.New<IfcAxis2Placement3D>();
-                    plane.Position.Location = model.Instances.New<IfcCartesianPoint>();
-                    plane.Position.Location.SetXYZ(0, 0, 0);
+                    var halfSpace = model.Instances.New<IfcPolygonalBoundedHalfSpace>();
+                    halfSpace.PolygonalBoundary = polyline;
+                    halfSpace.Position = model.Instances.New<IfcAxis2Placement3D>();
+                    halfSpace.Position.Location = model.Instances.New<IfcCartesianPoint>();
+                    halfSpace.Position.Location.SetXYZ(0, 0, 0);
 
                     var elementarySurface = model.Instances.New<IfcPlane>();
                     elementarySurface.Position = model.Instances.New<IfcAxis2Placement3D>();
                     elementarySurface.Position.Location = model.Instances.New<IfcCartesianPoint>();
                     elementarySurface.Position.Location.SetXYZ(0, 0, 0);
-                    plane.BaseSurface = elementarySurface;
+                    halfSpace.BaseSurface = elementarySurface;
                     // With AgreementFlag false the removed side is the one above the XY base plane
                     // at slab height zero. The solid lies there, so the bounded prism cuts through
                     // the full thickness.
-                    plane.AgreementFlag = false;
+                    halfSpace.AgreementFlag = false;
 
-                    var boundedHalfSpace = model.Instances.New<IfcBooleanClippingResult>();
-                    boundedHalfSpace.Operator = IfcBooleanOperator.DIFFERENCE;
+                    var clippingResult = model.Instances.New<IfcBooleanClippingResult>();
+                    clippingResult.Operator = IfcBooleanOperator.DIFFERENCE;
                     if (facetationRep.Items.Any())
                         if (facetationRep.Items.First is IfcExtrudedAreaSolid)
-                            boundedHalfSpace.FirstOperand = facetationRep.Items.First as IfcExtrudedAreaSolid;
+                            clippingResult.FirstOperand = facetationRep.Items.First as IfcExtrudedAreaSolid;
                         else
-                            boundedHalfSpace.FirstOperand = facetationRep.Items.First as IfcBooleanClippingResult;
+                            clippingResult.FirstOperand = facetationRep.Items.First as IfcBooleanClippingResult;
                     else
-                        boundedHalfSpace.FirstOperand = extrudedArea;
+                        clippingResult.FirstOperand = extrudedArea;
                     
                     // The previous item now sits inside the new clipping result, so it is removed
                     // to keep one root item.
                     facetationRep.Items.Clear();
-                    boundedHalfSpace.SecondOperand = plane;
+                    clippingResult.SecondOperand = halfSpace;
                     facetationRep.RepresentationType = "Clipping";
-                    facetationRep.Items.Add(boundedHalfSpace);
+                    facetationRep.Items.Add(clippingResult);
                 }
             }
         }
@@ -229,7 +229,7 @@ namespace Cad.PlugIns.IfcExport.Elements
         /// Subtracts the overlap of the room outline with each roof product surface that reaches
         /// down to or below the floor top.
         /// </summary>
-        private static void AddDormers(XbimModel model, BRoom room,double levelHeight, BaseObjectCollList roofs, IfcShapeRepresentation facetationRep, IfcExtrudedAreaSolid extrudedArea)
+        private static void AddRoofSplit(XbimModel model, BRoom room,double levelHeight, BaseObjectCollList roofs, IfcShapeRepresentation facetationRep, IfcExtrudedAreaSolid extrudedArea)
         {
             if (roofs.Count > 0)
             {
@@ -244,16 +244,16 @@ namespace Cad.PlugIns.IfcExport.Elements
                             // the intersection.
                             Vector3List p3_points = Rounder.GetRoundedVector3List(p3.Points);
                             // Schnittflächen von Raumkontur und Dachfläche, jede für sich
-                            foreach (Poly2 p2 in SubstractPoly2(Rounder.GetRoundedVector2List(room.Contour.Points), p3_points))
+                            foreach (Poly2 p2 in PolygonIntersection(Rounder.GetRoundedVector2List(room.Contour.Points), p3_points))
                             {
                                 p2.Closed = true;
                                 p2.Winding = Cad.CyMath.Util.WindingRule.LEFT_HAND_SCREEN_CS;
-                                Plane ws = p3.GetPolygonPlane();
+                                Plane roofSurfacePlane = p3.GetPolygonPlane();
                                 // The floor top in absolute height. Example: level 3.0 plus
                                 // thickness 0.25 gives 3.25.
                                 double maxFloorZ = levelHeight + room.Floor.Thickness;
                                 // Dachfläche liegt unterhalb der Fußbodenoberkante
-                                if (p2.Points.Cast<Vector2>().Select(a => ws.GetPointInPlane(a)).Any(a => a.z <= maxFloorZ))
+                                if (p2.Points.Cast<Vector2>().Select(a => roofSurfacePlane.GetPointInPlane(a)).Any(a => a.z <= maxFloorZ))
                                 {
                                     var polyline = model.Instances.New<IfcPolyline>();
                                     foreach (Vector2 p in p2.Points)
@@ -264,48 +264,48 @@ namespace Cad.PlugIns.IfcExport.Elements
                                         polyline.Points.Add(point);
                                     }
 
-                                    var plane = model.Instances.New<IfcPolygonalBoundedHalfSpace>();
-                                    plane.PolygonalBoundary = polyline;
-                                    plane.Position = model.Instances.New<IfcAxis2Placement3D>();
-                                    plane.Position.Location = model.Instances.New<IfcCartesianPoint>();
-                                    plane.Position.Location.SetXYZ(0, 0, 0);
+                                    var halfSpace = model.Instances.New<IfcPolygonalBoundedHalfSpace>();
+                                    halfSpace.PolygonalBoundary = polyline;
+                                    halfSpace.Position = model.Instances.New<IfcAxis2Placement3D>();
+                                    halfSpace.Position.Location = model.Instances.New<IfcCartesianPoint>();
+                                    halfSpace.Position.Location.SetXYZ(0, 0, 0);
 
                                     var elementarySurface = model.Instances.New<IfcPlane>();
                                     elementarySurface.Position = model.Instances.New<IfcAxis2Placement3D>();
 
                                     // The rows of this matrix give the roof plane's normal (Z) and
                                     // in-plane X direction, used to tilt the cutting plane.
-                                    Matrix4 i1 = ws.CreateInverseMatrix().Inverse();
+                                    Matrix4 planeMatrix = roofSurfacePlane.CreateInverseMatrix().Inverse();
 
                                     elementarySurface.Position.Axis = model.Instances.New<IfcDirection>();
-                                    elementarySurface.Position.Axis.SetXYZ(i1.ZAxis.x, i1.ZAxis.y, i1.ZAxis.z);
+                                    elementarySurface.Position.Axis.SetXYZ(planeMatrix.ZAxis.x, planeMatrix.ZAxis.y, planeMatrix.ZAxis.z);
 
                                     elementarySurface.Position.RefDirection = model.Instances.New<IfcDirection>();
-                                    elementarySurface.Position.RefDirection.SetXYZ(i1.XAxis.x, i1.XAxis.y, i1.XAxis.z);
+                                    elementarySurface.Position.RefDirection.SetXYZ(planeMatrix.XAxis.x, planeMatrix.XAxis.y, planeMatrix.XAxis.z);
 
                                     elementarySurface.Position.Location = model.Instances.New<IfcCartesianPoint>();
-                                    Vector3 v3A = ws.GetPointInPlane(p2.Points[0]);
+                                    Vector3 roofPoint = roofSurfacePlane.GetPointInPlane(p2.Points[0]);
                                     // Z is made relative to levelHeight because the cut lives in
                                     // the slab's local system, which is lifted by levelHeight.
                                     // Example: roof height 3.1 at level 3.0 gives 0.1.
-                                    elementarySurface.Position.Location.SetXYZ(p2.Points[0].x, p2.Points[0].y, (v3A.z - levelHeight));
+                                    elementarySurface.Position.Location.SetXYZ(p2.Points[0].x, p2.Points[0].y, (roofPoint.z - levelHeight));
 
-                                    plane.BaseSurface = elementarySurface;
-                                    plane.AgreementFlag = false;
+                                    halfSpace.BaseSurface = elementarySurface;
+                                    halfSpace.AgreementFlag = false;
 
-                                    var boundedHalfSpace = model.Instances.New<IfcBooleanClippingResult>();
-                                    boundedHalfSpace.Operator = IfcBooleanOperator.DIFFERENCE;
+                                    var clippingResult = model.Instances.New<IfcBooleanClippingResult>();
+                                    clippingResult.Operator = IfcBooleanOperator.DIFFERENCE;
                                     if (facetationRep.Items.Any())
                                         if (facetationRep.Items.First is IfcExtrudedAreaSolid)
-                                            boundedHalfSpace.FirstOperand = facetationRep.Items.First as IfcExtrudedAreaSolid;
+                                            clippingResult.FirstOperand = facetationRep.Items.First as IfcExtrudedAreaSolid;
                                         else
-                                            boundedHalfSpace.FirstOperand = facetationRep.Items.First as IfcBooleanClippingResult;
+                                            clippingResult.FirstOperand = facetationRep.Items.First as IfcBooleanClippingResult;
                                     else
-                                        boundedHalfSpace.FirstOperand = extrudedArea;
+                                        clippingResult.FirstOperand = extrudedArea;
                                     facetationRep.Items.Clear();
-                                    boundedHalfSpace.SecondOperand = plane;
+                                    clippingResult.SecondOperand = halfSpace;
                                     facetationRep.RepresentationType = "Clipping";
-                                    facetationRep.Items.Add(boundedHalfSpace);
+                                    facetationRep.Items.Add(clippingResult);
                                 }
                             }
                         }
@@ -343,17 +343,17 @@ namespace Cad.PlugIns.IfcExport.Elements
         }
 
         /// <summary>
-        /// Despite its name, this returns the intersection of the roof surface (X/Y only, Z
-        /// dropped) with the room outline, one polygon for each separate overlap region.
+        /// Returns the intersection of the roof surface (X/Y only, Z dropped) with the room
+        /// outline, one polygon for each separate overlap region.
         /// Coordinates are scaled by 1,000,000 for Clipper's integer points; for example 2.5
         /// becomes 2500000.
         /// </summary>
-        private static List<Poly2> SubstractPoly2(Vector2List q, Vector3List p)
+        private static List<Poly2> PolygonIntersection(Vector2List poly2, Vector3List poly3)
         {
             ClipperLib.Clipper c = new ClipperLib.Clipper(0);
 
-            List<ClipperLib.IntPoint> subj = p.Cast<Vector3>().Select(a => new ClipperLib.IntPoint(a.x * 1000000.0, a.y * 1000000.0)).ToList();
-            List<ClipperLib.IntPoint> clip = q.Cast<Vector2>().Select(a => new ClipperLib.IntPoint(a.x * 1000000.0, a.y * 1000000.0)).ToList();
+            List<ClipperLib.IntPoint> subj = poly3.Cast<Vector3>().Select(a => new ClipperLib.IntPoint(a.x * 1000000.0, a.y * 1000000.0)).ToList();
+            List<ClipperLib.IntPoint> clip = poly2.Cast<Vector2>().Select(a => new ClipperLib.IntPoint(a.x * 1000000.0, a.y * 1000000.0)).ToList();
             c.AddPath(subj, ClipperLib.PolyType.ptSubject, true);
             c.AddPath(clip, ClipperLib.PolyType.ptClip, true);
 
