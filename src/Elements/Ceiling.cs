@@ -50,11 +50,11 @@ namespace Cad.PlugIns.IfcExport.Elements
 
             // Automatic ceilings are exported first, then manual ones. Ceilings whose Automatic
             // flag is neither true nor false fall into neither list.
-            List<BaseCeiling> intern = baseObjectCollList.OfType<BaseCeiling>().Where(ceiling => ceiling.Automatic == true).ToList();
-            List<BaseCeiling> @extern = baseObjectCollList.OfType<BaseCeiling>().Where(ceiling => ceiling.Automatic == false).ToList();
+            List<BaseCeiling> automaticCeilings = baseObjectCollList.OfType<BaseCeiling>().Where(ceiling => ceiling.Automatic == true).ToList();
+            List<BaseCeiling> manualCeilings = baseObjectCollList.OfType<BaseCeiling>().Where(ceiling => ceiling.Automatic == false).ToList();
 
             // The dialog is only shown when the storey has at least one ceiling.
-            if (intern.Count > 0 || @extern.Count > 0)
+            if (automaticCeilings.Count > 0 || manualCeilings.Count > 0)
             {
                 // Create a progress dialog
                 Cad.CyGUI.CyProgressDialog progressDlg = new Cad.CyGUI.CyProgressDialog();
@@ -64,8 +64,8 @@ namespace Cad.PlugIns.IfcExport.Elements
                 progressDlg.ShowBothBars = false;
                 progressDlg.Show();
 
-                // Create Intern Ceilings
-                foreach (BaseCeiling baseCeiling in intern)
+                // Create automatic ceilings
+                foreach (BaseCeiling baseCeiling in automaticCeilings)
                 {
                     IfcSlab ifcSlab = CreateCeiling(model, bStory, baseCeiling, ifcBuildingStorey, level, roofs, presentationLayerAssignment);
                     // Properties are attached only to slabs whose creation was committed.
@@ -77,8 +77,8 @@ namespace Cad.PlugIns.IfcExport.Elements
                     // Update
                     progressDlg.UpdateOverallProgress(true);
                 }
-                // Create Extern Ceilings
-                foreach (BaseCeiling baseCeiling in @extern)
+                // Create manual ceilings
+                foreach (BaseCeiling baseCeiling in manualCeilings)
                 {
                     IfcSlab ifcSlab = CreateCeiling(model, bStory, baseCeiling, ifcBuildingStorey, level, roofs, presentationLayerAssignment);
                     if (ifcSlab != null)
@@ -164,14 +164,14 @@ namespace Cad.PlugIns.IfcExport.Elements
 
 
                 // Create placement
-                IfcCartesianPoint ifcCartesianPoint1 = model.Instances.New<IfcCartesianPoint>();
+                IfcCartesianPoint ifcPlacementPoint = model.Instances.New<IfcCartesianPoint>();
                 // The slab is placed at the storey level plus the ceiling's own level. All profile
                 // and cut coordinates are relative to this point.
-                ifcCartesianPoint1.SetXYZ(0, 0, level + baseCeiling.Level);
+                ifcPlacementPoint.SetXYZ(0, 0, level + baseCeiling.Level);
 
                 IfcLocalPlacement ifcLocalPlacement = model.Instances.New<IfcLocalPlacement>();
                 IfcAxis2Placement3D ifcAxis2Placement3D = model.Instances.New<IfcAxis2Placement3D>();
-                ifcAxis2Placement3D.Location = ifcCartesianPoint1;
+                ifcAxis2Placement3D.Location = ifcPlacementPoint;
                 ifcAxis2Placement3D.RefDirection = model.Instances.New<IfcDirection>();
                 ifcAxis2Placement3D.RefDirection.SetXYZ(1, 0, 0);
                 ifcAxis2Placement3D.Axis = model.Instances.New<IfcDirection>();
@@ -185,9 +185,9 @@ namespace Cad.PlugIns.IfcExport.Elements
 
 
                 // Add Ceiling to BuildingStorey
-                IfcRelContainedInSpatialStructure ifcRelContainedInSpatialStructure1 = model.Instances.New<IfcRelContainedInSpatialStructure>();
-                ifcRelContainedInSpatialStructure1.RelatingStructure = ifcBuildingStorey;
-                ifcRelContainedInSpatialStructure1.RelatedElements.Add(ifcSlab);
+                IfcRelContainedInSpatialStructure ifcRelContainedInSpatialStructure = model.Instances.New<IfcRelContainedInSpatialStructure>();
+                ifcRelContainedInSpatialStructure.RelatingStructure = ifcBuildingStorey;
+                ifcRelContainedInSpatialStructure.RelatedElements.Add(ifcSlab);
 
 
                 // If validation reports errors, the transaction is disposed without commit and
@@ -460,7 +460,7 @@ namespace Cad.PlugIns.IfcExport.Elements
                 ps.HasProperties.Add(externalValue);
             });
 
-            IfcRelDefinesByProperties ifcRelDefinesByProperties = model.Instances.New<IfcRelDefinesByProperties>(rdp =>
+            model.Instances.New<IfcRelDefinesByProperties>(rdp =>
             {
                 rdp.OwnerHistory = ifcOwnerHistory;
                 rdp.Name = "Property Association";
