@@ -106,14 +106,14 @@ namespace Cad.PlugIns.IfcExport.Elements
 
                 // Total vertex count over all contours, used both as the sub-progress maximum and
                 // as the empty-geometry check. Two faces with 4 and 3 points give 7.
-                var p = polys.Cast<Poly3Ex>().Sum(a => a.Contours.Cast<Poly3>().Sum(b => b.Points.Cast<Vector3>().Count()));
+                var pointCount = polys.Cast<Poly3Ex>().Sum(a => a.Contours.Cast<Poly3>().Sum(b => b.Points.Cast<Vector3>().Count()));
 
                 // A roof with no vertices yields no roof, and the caller skips it without layering
                 // or storey linking.
-                if (p == 0)
+                if (pointCount == 0)
                     return null;
 
-                if (progressBar != null) progressBar.SubMaximum = p;
+                if (progressBar != null) progressBar.SubMaximum = pointCount;
                 foreach (Poly3Ex poly in polys)
                 {
                     foreach (Poly3 contour in poly.Contours)
@@ -180,22 +180,22 @@ namespace Cad.PlugIns.IfcExport.Elements
                 }
                 else
                 {
-                    var z = element.GetLevelZ();
-                    var c = element.GetRoofPolygons(RoofLayerType.Top, true).GetBBox().GetCenter().GetRoundedVector3();
-                    cartesianCenterPoint.SetXYZ(c.x, c.y, c.z + z);
+                    var levelZ = element.GetLevelZ();
+                    var boxCenter = element.GetRoofPolygons(RoofLayerType.Top, true).GetBBox().GetCenter().GetRoundedVector3();
+                    cartesianCenterPoint.SetXYZ(boxCenter.x, boxCenter.y, boxCenter.z + levelZ);
                 }
                 
                 placement.Location = cartesianCenterPoint;
                 // Placement axes come from the element's own transformation, so the local frame
                 // follows the roof's rotation.
-                var x = element.Transformation.Matrix.XAxis;
-                var z1 = element.Transformation.Matrix.ZAxis;
+                var xAxis = element.Transformation.Matrix.XAxis;
+                var zAxis = element.Transformation.Matrix.ZAxis;
 
                 placement.RefDirection = model.Instances.New<IfcDirection>();
-                placement.RefDirection.SetXYZ(x.x, x.y, x.z);
+                placement.RefDirection.SetXYZ(xAxis.x, xAxis.y, xAxis.z);
 
                 placement.Axis = model.Instances.New<IfcDirection>();
-                placement.Axis.SetXYZ(z1.x, z1.y, z1.z);
+                placement.Axis.SetXYZ(zAxis.x, zAxis.y, zAxis.z);
 
                 locationPlacement.RelativePlacement = placement;
                 ifcRoof.ObjectPlacement = locationPlacement;
@@ -311,10 +311,10 @@ namespace Cad.PlugIns.IfcExport.Elements
                     // Storey containment and layer assignment happen inside the same transaction,
                     // only after validation passes. A failed window therefore leaves no relation
                     // behind.
-                    var relFillsAttribute = model.Instances.New<IfcRelContainedInSpatialStructure>();
-                    relFillsAttribute.RelatingStructure = ifcBuildingStorey;
+                    var spatialStructure = model.Instances.New<IfcRelContainedInSpatialStructure>();
+                    spatialStructure.RelatingStructure = ifcBuildingStorey;
 
-                    relFillsAttribute.RelatedElements.Add(ifcWindow);
+                    spatialStructure.RelatedElements.Add(ifcWindow);
                     presentationLayerAssignment.AssignedItems.Add(ifcWindow.GetFirstShapeRepresentation());
                     txn.Commit();
                     return ifcWindow;
