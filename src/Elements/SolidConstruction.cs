@@ -39,21 +39,21 @@ namespace Cad.PlugIns.IfcExport.Elements
             // With an empty list no progress dialog is shown at all.
             if (bodies.Count > 0)
             {
-                CyProgressDialog progress1 = new CyProgressDialog();
-                progress1.OverallMaximum = bodies.Count;
-                progress1.OverallText = Strings.str3DConstructions;
-                progress1.OverallValue = 0;
-                progress1.ShowBothBars = false;
-                progress1.Show();
+                CyProgressDialog progressDialog = new CyProgressDialog();
+                progressDialog.OverallMaximum = bodies.Count;
+                progressDialog.OverallText = Strings.str3DConstructions;
+                progressDialog.OverallValue = 0;
+                progressDialog.ShowBothBars = false;
+                progressDialog.Show();
 
                 // Only BConstructionalElement items are exported, but the overall maximum counts
                 // every body.
                 foreach (var item in bodies.OfType<BConstructionalElement>())
                 {
-                    IfcBuildingElementProxy ifcSolidConstruction = BuildSolidConstruction(model, item, progress1, points);
-                    progress1.OverallText = item.ItemDescription;
+                    IfcBuildingElementProxy ifcSolidConstruction = BuildSolidConstruction(model, item, progressDialog, points);
+                    progressDialog.OverallText = item.ItemDescription;
                     // The overall progress advances even when an element fails validation.
-                    progress1.UpdateOverallProgress(true);
+                    progressDialog.UpdateOverallProgress(true);
                     if (ifcSolidConstruction != null)
                     {
                         using (XbimReadWriteTransaction txn = model.BeginTransaction("Add SolidConstruction"))
@@ -64,8 +64,8 @@ namespace Cad.PlugIns.IfcExport.Elements
                         }
                     }
                 }
-                progress1.Close();
-                progress1 = null;
+                progressDialog.Close();
+                progressDialog = null;
             }
         }
 
@@ -73,18 +73,18 @@ namespace Cad.PlugIns.IfcExport.Elements
 
         #region Private Methods
 
-        private static IfcBuildingElementProxy BuildSolidConstruction(XbimModel model, BConstructionalElement x, CyProgressDialog progress, Dictionary<Vector3, IfcCartesianPoint> points)
+        private static IfcBuildingElementProxy BuildSolidConstruction(XbimModel model, BConstructionalElement element, CyProgressDialog progress, Dictionary<Vector3, IfcCartesianPoint> points)
         {
             BMeshObject meshObject;
             // Mesh objects are used directly; any other element is converted from a clone of its
             // visualization.
-            if (!(x is BMeshObject))
+            if (!(element is BMeshObject))
             {
-                var visual = x.GetVisualizationObject().Clone(false, false);
+                var visual = element.GetVisualizationObject().Clone(false, false);
                 meshObject = new BMeshObject(Cad.CyCore.Application.ActiveDocument, visual, string.Empty);
             }
             else
-                meshObject = x as BMeshObject;
+                meshObject = element as BMeshObject;
 
             var facesOrig = meshObject.FacesPolys;
             var newPoints = new List<Vector3>();
@@ -95,23 +95,23 @@ namespace Cad.PlugIns.IfcExport.Elements
                 ifcSolid.OwnerHistory.OwningUser = model.DefaultOwningUser;
                 ifcSolid.OwnerHistory.OwningApplication = model.DefaultOwningApplication;
                 ifcSolid.CompositionType = IfcElementCompositionEnum.ELEMENT;
-                ifcSolid.Name = x.ItemDescription;
+                ifcSolid.Name = element.ItemDescription;
 
                 IfcFacetedBrep facetedBrep = model.Instances.New<IfcFacetedBrep>();
                 IfcClosedShell shell = model.Instances.New<IfcClosedShell>();
                 facetedBrep.Outer = shell;
 
-                int xx = facesOrig.Cast<Poly3Ex>().Sum(a => a.Contours.Cast<Poly3>().Sum(b => b.Points.Cast<Vector3>().Count()));
+                int pointCount = facesOrig.Cast<Poly3Ex>().Sum(a => a.Contours.Cast<Poly3>().Sum(b => b.Points.Cast<Vector3>().Count()));
                 // An element with no points returns before any face is made; the transaction is
                 // disposed without commit.
-                if (xx == 0)
+                if (pointCount == 0)
                     return null;
 
                 if (progress != null)
-                    progress.SubMaximum = xx;
-                foreach (Poly3Ex facessPoly3Ex in facesOrig)
+                    progress.SubMaximum = pointCount;
+                foreach (Poly3Ex facesPoly3Ex in facesOrig)
                 {
-                    foreach (Poly3 f in facessPoly3Ex.Contours)
+                    foreach (Poly3 f in facesPoly3Ex.Contours)
                     {
                         // Contours with an area below 0.001 are skipped, but their points still
                         // count in the sub maximum, so the sub bar may not reach its end.

@@ -56,22 +56,22 @@ namespace Cad.PlugIns.IfcExport.Elements
                 {
                     // A new dialog is opened and closed for every matching stair, so the overall
                     // bar runs from zero for each stair.
-                    CyProgressDialog progress1 = new CyProgressDialog();
+                    CyProgressDialog progressDialog = new CyProgressDialog();
                     // The maximum counts every item in the list, including non-stairs and stairs
                     // of other storeys.
-                    progress1.OverallMaximum = stairs.Count;
-                    progress1.OverallText = Strings.strStairs;
-                    progress1.OverallValue = 0;
-                    progress1.ShowBothBars = false;
-                    progress1.Show();
+                    progressDialog.OverallMaximum = stairs.Count;
+                    progressDialog.OverallText = Strings.strStairs;
+                    progressDialog.OverallValue = 0;
+                    progressDialog.ShowBothBars = false;
+                    progressDialog.Show();
 
-                    IfcStair ifcStair = BuildStair(model, stair, exportData, progress1);
+                    IfcStair ifcStair = BuildStair(model, stair, exportData, progressDialog);
                     // A null result means validation failed and the stair was not committed, so
                     // nothing is added to the storey or the layer.
                     if (ifcStair != null)
                     {
-                        progress1.OverallText = stair.ItemDescription;
-                        progress1.UpdateOverallProgress(true);
+                        progressDialog.OverallText = stair.ItemDescription;
+                        progressDialog.UpdateOverallProgress(true);
                         // Layer assignment and storey containment get their own transaction
                         // because the stair's creation transaction is already committed.
                         using (XbimReadWriteTransaction txn = model.BeginTransaction("Add Stair"))
@@ -81,8 +81,8 @@ namespace Cad.PlugIns.IfcExport.Elements
                             txn.Commit();
                         }
                     }
-                    progress1.Close();
-                    progress1 = null;
+                    progressDialog.Close();
+                    progressDialog = null;
                 }
             }
         }
@@ -124,9 +124,9 @@ namespace Cad.PlugIns.IfcExport.Elements
                 // in the loop below.
                 progress.SubMaximum = facesOrig.Cast<Poly3Ex>().Sum(a => a.Contours.Cast<Poly3>().Sum(b => b.Points.Cast<Vector3>().Count()));
                 System.Windows.Forms.Application.DoEvents();
-                foreach (Poly3Ex facessPoly3Ex in facesOrig)
+                foreach (Poly3Ex facesPoly3Ex in facesOrig)
                 {
-                    foreach (Poly3 f in facessPoly3Ex.Contours)
+                    foreach (Poly3 f in facesPoly3Ex.Contours)
                     {
                         IfcFace face = model.Instances.New<IfcFace>();
                         IfcPolyLoop loop = model.Instances.New<IfcPolyLoop>();

@@ -91,10 +91,10 @@ namespace Cad.PlugIns.IfcExport.Elements
 				ifcExtrudedAreaSolid.ExtrudedDirection = model.Instances.New<IfcDirection>();
 				ifcExtrudedAreaSolid.ExtrudedDirection.SetXYZ(0, 0, 1); 
 
-				IfcCartesianPoint ifcCartesianPoint2 = model.Instances.New<IfcCartesianPoint>();
+				IfcCartesianPoint ifcProfileCenter = model.Instances.New<IfcCartesianPoint>();
 				// One profile-centre point at (0,0) is shared by whichever profile is built,
 				// centring it on the column axis.
-				ifcCartesianPoint2.SetXY(0, 0);
+				ifcProfileCenter.SetXY(0, 0);
 
 				// Only rectangular and elliptical types get a swept area; any other type leaves
 				// SweptArea unset, which validation is then expected to catch.
@@ -105,7 +105,7 @@ namespace Cad.PlugIns.IfcExport.Elements
 					ifcRectangleProfileDef.YDim = baseSupport.Depth;
 					ifcRectangleProfileDef.XDim = baseSupport.Width;
 					ifcRectangleProfileDef.Position = model.Instances.New<IfcAxis2Placement2D>();
-					ifcRectangleProfileDef.Position.Location = ifcCartesianPoint2;
+					ifcRectangleProfileDef.Position.Location = ifcProfileCenter;
 					ifcExtrudedAreaSolid.SweptArea = ifcRectangleProfileDef;
 				}
 				else if (baseSupport.SupportProps.SupportType == Cad.CyAEC.Elements.Support.SupportType.Elliptical)
@@ -117,14 +117,14 @@ namespace Cad.PlugIns.IfcExport.Elements
 					ifcCircleProfileDef.Radius = baseSupport.Width / 2;
 					ifcCircleProfileDef.ProfileType = IfcProfileTypeEnum.AREA;
 					ifcCircleProfileDef.Position = model.Instances.New<IfcAxis2Placement2D>();
-					ifcCircleProfileDef.Position.Location = ifcCartesianPoint2;
+					ifcCircleProfileDef.Position.Location = ifcProfileCenter;
 					ifcExtrudedAreaSolid.SweptArea = ifcCircleProfileDef;
 				}
 
-				IfcCartesianPoint ifcCartesianPoint1 = model.Instances.New<IfcCartesianPoint>();
-				ifcCartesianPoint1.SetXYZ(0, 0, 0);
+				IfcCartesianPoint ifcSolidLocation = model.Instances.New<IfcCartesianPoint>();
+				ifcSolidLocation.SetXYZ(0, 0, 0);
 				ifcExtrudedAreaSolid.Position = model.Instances.New<IfcAxis2Placement3D>();
-				ifcExtrudedAreaSolid.Position.Location = ifcCartesianPoint1;
+				ifcExtrudedAreaSolid.Position.Location = ifcSolidLocation;
 
 				IfcShapeRepresentation ifcShapeRepresentation = model.Instances.New<IfcShapeRepresentation>();
 				ifcShapeRepresentation.ContextOfItems = model.IfcProject.ModelContext();
@@ -142,8 +142,8 @@ namespace Cad.PlugIns.IfcExport.Elements
 				IfcCartesianPoint ifcCartesianPoint = model.Instances.New<IfcCartesianPoint>();
 				// As with surfaces, only the rounded origin is used and the orientation is fixed,
 				// so a rotated rectangular support is exported unrotated.
-				Vector3 vector3 = Rounder.GetRoundedVector3(baseSupport.Transformation.Matrix.Origin);
-				ifcCartesianPoint.SetXYZ(vector3.x, vector3.y, vector3.z);
+				Vector3 origin = Rounder.GetRoundedVector3(baseSupport.Transformation.Matrix.Origin);
+				ifcCartesianPoint.SetXYZ(origin.x, origin.y, origin.z);
 				ifcAxis2Placement3D.Location = ifcCartesianPoint;
 
 				ifcAxis2Placement3D.RefDirection = model.Instances.New<IfcDirection>();

@@ -100,8 +100,8 @@ namespace Cad.PlugIns.IfcExport.Elements
 
 				// Total vertex count over all contours, used both to reject a surface with no
 				// geometry and as the sub-progress maximum.
-				int num = poly3ExList.Cast<Poly3Ex>().Sum(poly3Ex => poly3Ex.Contours.Cast<Poly3>().Sum(poly3 => poly3.Points.Cast<Vector3>().Count()));
-				if (num == 0)
+				int pointCount = poly3ExList.Cast<Poly3Ex>().Sum(poly3Ex => poly3Ex.Contours.Cast<Poly3>().Sum(poly3 => poly3.Points.Cast<Vector3>().Count()));
+				if (pointCount == 0)
 				{
 					// Returning inside the using block disposes the transaction without commit, so
 					// the proxy, brep and shell already created there are not kept.
@@ -109,7 +109,7 @@ namespace Cad.PlugIns.IfcExport.Elements
 				}
 
 				if (progressDialog != null)
-					progressDialog.SubMaximum = num;
+					progressDialog.SubMaximum = pointCount;
 
 				foreach (Poly3Ex poly3Ex in poly3ExList)
 				{
@@ -171,13 +171,13 @@ namespace Cad.PlugIns.IfcExport.Elements
 				IfcLocalPlacement ifcLocalPlacement = model.Instances.New<IfcLocalPlacement>();
 				IfcAxis2Placement3D ifcAxis2Placement3D = model.Instances.New<IfcAxis2Placement3D>();
 
-				IfcCartesianPoint ifcCartesianPoint1 = model.Instances.New<IfcCartesianPoint>();
+				IfcCartesianPoint ifcPlacementPoint = model.Instances.New<IfcCartesianPoint>();
 				// Only the origin of the transformation is exported; the axis and reference
 				// direction are fixed to world Z and X, so any rotation is not carried into the
 				// placement.
-				Vector3 vector31 = Rounder.GetRoundedVector3(baseSurface.Transformation.Matrix.Origin);
-				ifcCartesianPoint1.SetXYZ(vector31.x, vector31.y, vector31.z);
-				ifcAxis2Placement3D.Location = ifcCartesianPoint1;
+				Vector3 origin = Rounder.GetRoundedVector3(baseSurface.Transformation.Matrix.Origin);
+				ifcPlacementPoint.SetXYZ(origin.x, origin.y, origin.z);
+				ifcAxis2Placement3D.Location = ifcPlacementPoint;
 
 				ifcAxis2Placement3D.RefDirection = model.Instances.New<IfcDirection>();
 				ifcAxis2Placement3D.RefDirection.SetXYZ(1, 0, 0);
