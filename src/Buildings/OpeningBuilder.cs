@@ -104,10 +104,10 @@ namespace Cad.PlugIns.IfcExport.Buildings
                 // box on the placement point taken from the bounds centre.
                 profile.Position = placementRef;
 
-                IfcCartesianPoint cartesianPoint2 = model.Instances.New<IfcCartesianPoint>();
-                cartesianPoint2.X = 0.0;
-                cartesianPoint2.Y = 0.0;
-                placementRef.Location = cartesianPoint2;
+                IfcCartesianPoint cartesianPointRef = model.Instances.New<IfcCartesianPoint>();
+                cartesianPointRef.X = 0.0;
+                cartesianPointRef.Y = 0.0;
+                placementRef.Location = cartesianPointRef;
                 body.SweptArea = profile;
                 body.SweptArea.ProfileType = IfcProfileTypeEnum.AREA;
 

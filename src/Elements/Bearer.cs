@@ -67,14 +67,14 @@ namespace Cad.PlugIns.IfcExport.Elements
 
                     // Layer and storey links come after CreateBearer has committed the beam, so
                     // they only ever point at committed geometry.
-                    using (var txn2 = model.BeginTransaction("Add Bearer"))
+                    using (var txn = model.BeginTransaction("Add Bearer"))
                     {
                         presentationLayerAssignment.AssignedItems
                             .Add(ifcBeam.GetFirstShapeRepresentation());
 
                         ifcBuildingStorey.AddElement(ifcBeam);
 
-                        txn2.Commit();
+                        txn.Commit();
                     }
                 }
 
@@ -133,11 +133,11 @@ namespace Cad.PlugIns.IfcExport.Elements
                 extrudedAreaSolid.ExtrudedDirection = xbimModel.Instances.New<IfcDirection>();
                 extrudedAreaSolid.ExtrudedDirection.SetXYZ(0.0, 0.0, 1.0);
 
-                var cartesianVertical = xbimModel.Instances.New<IfcCartesianPoint>();
-                cartesianVertical.SetXYZ(0.0, 0.0, 0.0);
+                var cartesianOrigin = xbimModel.Instances.New<IfcCartesianPoint>();
+                cartesianOrigin.SetXYZ(0.0, 0.0, 0.0);
 
                 extrudedAreaSolid.Position = xbimModel.Instances.New<IfcAxis2Placement3D>();
-                extrudedAreaSolid.Position.Location = cartesianVertical;
+                extrudedAreaSolid.Position.Location = cartesianOrigin;
 
 
                 var ifcShapeRepresentation = xbimModel.Instances.New<IfcShapeRepresentation>();
@@ -157,8 +157,8 @@ namespace Cad.PlugIns.IfcExport.Elements
                 var ifcAxis2Placement3D = xbimModel.Instances.New<IfcAxis2Placement3D>();
 
                 var cartesianPoint3D = xbimModel.Instances.New<IfcCartesianPoint>();
-                var z = baseBearer.Transformation.Matrix.Origin;
-                cartesianPoint3D.SetXYZ(0.0, 0.0, Rounder.GetRoundedDouble(z.z));
+                var origin = baseBearer.Transformation.Matrix.Origin;
+                cartesianPoint3D.SetXYZ(0.0, 0.0, Rounder.GetRoundedDouble(origin.z));
                     //Wert rund um 0.0 übernehmen, da BearerTransformationsmatrix nicht immer exakt übereinstimmt.
 
                 ifcAxis2Placement3D.Location = cartesianPoint3D;

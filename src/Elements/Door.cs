@@ -97,9 +97,9 @@ namespace Cad.PlugIns.IfcExport.Elements
                         IfcFace ifcFace = model.Instances.New<IfcFace>();
                         IfcPolyLoop ifcPolyLoop = model.Instances.New<IfcPolyLoop>();
 
-                        Vector3List points2 = Rounder.GetRoundedVector3List(contour.Points.Clone() as Vector3List);
-                        points2.RemoveColinearPoints(true);
-                        foreach (Vector3 point in points2)
+                        Vector3List roundedPoints = Rounder.GetRoundedVector3List(contour.Points.Clone() as Vector3List);
+                        roundedPoints.RemoveColinearPoints(true);
+                        foreach (Vector3 point in roundedPoints)
                         {
                             IfcCartesianPoint ifcCartesianPoint;
                             if (!points.TryGetValue(point, out ifcCartesianPoint))

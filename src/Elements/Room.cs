@@ -205,10 +205,10 @@ namespace Cad.PlugIns.IfcExport.Elements
                                         var polyline = model.Instances.New<IfcPolyline>();
                                         foreach (Vector2 pnt in pgon.Points)
                                         {
-                                            IfcCartesianPoint points = model.Instances.New<IfcCartesianPoint>();
-                                            points.X = pnt.x;
-                                            points.Y = pnt.y;
-                                            polyline.Points.Add(points);
+                                            IfcCartesianPoint point = model.Instances.New<IfcCartesianPoint>();
+                                            point.X = pnt.x;
+                                            point.Y = pnt.y;
+                                            polyline.Points.Add(point);
                                         }
                                         //close top boundary poly (boundary still in local space)
                                         ifcCartesianPoint = model.Instances.New<IfcCartesianPoint>();
@@ -317,16 +317,16 @@ namespace Cad.PlugIns.IfcExport.Elements
                 startPoint.SetXYZ(0, 0, level);
 
                 IfcLocalPlacement localPlacement = model.Instances.New<IfcLocalPlacement>();
-                IfcAxis2Placement3D axis2Placnement3D = model.Instances.New<IfcAxis2Placement3D>();
-                axis2Placnement3D.Location = startPoint;
+                IfcAxis2Placement3D axis2Placement3D = model.Instances.New<IfcAxis2Placement3D>();
+                axis2Placement3D.Location = startPoint;
 
-                axis2Placnement3D.RefDirection = model.Instances.New<IfcDirection>();
-                axis2Placnement3D.RefDirection.SetXYZ(1, 0, 0);
+                axis2Placement3D.RefDirection = model.Instances.New<IfcDirection>();
+                axis2Placement3D.RefDirection.SetXYZ(1, 0, 0);
 
-                axis2Placnement3D.Axis = model.Instances.New<IfcDirection>();
-                axis2Placnement3D.Axis.SetXYZ(0, 0, 1);
+                axis2Placement3D.Axis = model.Instances.New<IfcDirection>();
+                axis2Placement3D.Axis.SetXYZ(0, 0, 1);
 
-                localPlacement.RelativePlacement = axis2Placnement3D;
+                localPlacement.RelativePlacement = axis2Placement3D;
                 ifcSpace.ObjectPlacement = localPlacement;
 
                 //--- REPRESENTATION ---
@@ -375,9 +375,9 @@ namespace Cad.PlugIns.IfcExport.Elements
             {
                 // Makes a fresh set of points each time, so the profile shares no entities with
                 // the footprint polyline.
-                IfcCartesianPoint points = model.Instances.New<IfcCartesianPoint>();
-                points.SetXY(pnt.x, pnt.y);
-                polyline.Points.Add(points);
+                IfcCartesianPoint point = model.Instances.New<IfcCartesianPoint>();
+                point.SetXY(pnt.x, pnt.y);
+                polyline.Points.Add(point);
             }
             //close top boundary poly (boundary still in local space)
             IfcCartesianPoint ifcCartesianPoint = model.Instances.New<IfcCartesianPoint>();

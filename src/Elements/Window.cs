@@ -85,9 +85,9 @@ namespace Cad.PlugIns.IfcExport.Elements
                 //Window shape: for each face, a face is defined with a vertex on each point
                 Cad.CyVisu.Public.ISceneNode clonedNode = baseOpening.GetVisualizationObject().Clone(false, false);
                 Poly3ExList faces = new BMeshObject(Cad.CyCore.Application.ActiveDocument, clonedNode, string.Empty).FacesPolys;
-                IfcFacetedBrep ifcFacedBrep = model.Instances.New<IfcFacetedBrep>();
+                IfcFacetedBrep ifcFacetedBrep = model.Instances.New<IfcFacetedBrep>();
                 IfcClosedShell ifcClosedShell = model.Instances.New<IfcClosedShell>();
-                ifcFacedBrep.Outer = ifcClosedShell;
+                ifcFacetedBrep.Outer = ifcClosedShell;
 
                 if (progressBar != null)
                     progressBar.SubMaximum = faces.Cast<Poly3Ex>().Sum(a => a.Contours.Cast<Poly3>().Sum(b => b.Points.Cast<Vector3>().Count()));
@@ -129,7 +129,7 @@ namespace Cad.PlugIns.IfcExport.Elements
                 ifcShapeRepresentation.ContextOfItems = model.IfcProject.ModelContext();
                 ifcShapeRepresentation.RepresentationType = "Brep";
                 ifcShapeRepresentation.RepresentationIdentifier = "Body";
-                ifcShapeRepresentation.Items.Add(ifcFacedBrep);
+                ifcShapeRepresentation.Items.Add(ifcFacetedBrep);
                 IfcProductDefinitionShape ifcDefinitionShape = model.Instances.New<IfcProductDefinitionShape>();
                 ifcDefinitionShape.Representations.Add(ifcShapeRepresentation);
                 ifcWindow.Representation = ifcDefinitionShape;
@@ -137,9 +137,9 @@ namespace Cad.PlugIns.IfcExport.Elements
                 //Create the IfcLocalPlacement and insert it here			
                 IfcLocalPlacement ifcLocalPlacement = model.Instances.New<IfcLocalPlacement>();
                 IfcAxis2Placement3D ifcAxis2Placement3D = model.Instances.New<IfcAxis2Placement3D>();
-                IfcCartesianPoint ifcCartesianPoint2 = model.Instances.New<IfcCartesianPoint>();
-                ifcCartesianPoint2.SetXYZ(0, 0, 0);
-                ifcAxis2Placement3D.Location = ifcCartesianPoint2;
+                IfcCartesianPoint ifcPlacementPoint = model.Instances.New<IfcCartesianPoint>();
+                ifcPlacementPoint.SetXYZ(0, 0, 0);
+                ifcAxis2Placement3D.Location = ifcPlacementPoint;
                 ifcAxis2Placement3D.RefDirection = model.Instances.New<IfcDirection>();
                 ifcAxis2Placement3D.RefDirection.SetXYZ(1, 0, 0);
                 ifcAxis2Placement3D.Axis = model.Instances.New<IfcDirection>();
